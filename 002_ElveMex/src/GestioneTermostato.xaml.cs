@@ -1,0 +1,666 @@
+using MQTTnet;
+using MQTTnet.Client;
+using Newtonsoft.Json;
+using System;
+using System.Collections.ObjectModel;
+using System.Text;
+using System.Threading.Tasks;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using SkiaSharp.Views.Forms;
+using static ElveMex.Components.Custom.PageTemplate;
+using ElveMex.Global;
+using Acr.UserDialogs;
+using Xamarin.Essentials;
+using System.Security.Cryptography.X509Certificates;
+using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters;
+using Plugin.FirebasePushNotification;
+using Rollbar;
+using ElveMex.Components.Custom;
+using System.Security.Authentication;
+using System.Timers;
+using ElveMex.Resx;
+
+namespace ElveMex
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class GestioneTermostato : ContentPage
+    {
+        static IMqttClient _mqttClient = null;
+        public IMqttClient mqttClient
+        {
+            get
+            {
+                if (_mqttClient == null)
+                {
+                    _mqttClient = new MqttFactory().CreateMqttClient();
+                }
+                return _mqttClient;
+            }
+        }
+        public MqttClientOptions options { get; set; }
+
+        Timer timer;
+        Timer refreshTimer;
+        DateTime lastCommandTime;
+        public bool demo { get; set; }
+
+        bool init = false;
+        bool IsDragging = false;
+        bool IsConfirming = false;
+        bool RefreshRequested = false;
+
+        Prog _prog;
+        bool openProgAnswer;
+        bool progRequested;
+        bool openSettingsOnProg;
+        OnOffButton _currentButton;
+        OnOffButton prevButton;
+        double prevTemp;
+
+        bool _advancedUser = false;
+        public bool AdvancedUser
+        {
+            get => _advancedUser;
+            set
+            {
+                if (value != _advancedUser)
+                {
+                    _advancedUser = value;
+                    OnPropertyChanged(nameof(AdvancedUser));
+                }
+            }
+        }
+        bool _heatingProgress = false;
+        public bool HeatingProgress
+        {
+            get => _heatingProgress;
+            set
+            {
+                if (_heatingProgress != value)
+                {
+                    _heatingProgress = value;
+                    OnPropertyChanged(nameof(HeatingProgress));
+                }
+            }
+        }
+        Status _status;
+        public Status StatusInfo
+        {
+            get => _status != null ? _status : null;
+            set
+            {
+                if (_status != value)
+                {
+                    _status = value;
+                    OnPropertyChanged(nameof(StatusInfo));
+                }
+            }
+        }
+        string _statusMessage="";
+        public string StatusMessage
+        {
+            get => _statusMessage;
+            set
+            {
+                if (value != null && !_statusMessage.Equals(value))
+                {
+                    _statusMessage = value;
+                    OnPropertyChanged(nameof(StatusMessage));
+                }
+            }
+        }
+        private void LoadStatusMessage() 
+        {
+            StatusMessage = Application.Current.Properties.ContainsKey(Settings.TermostatoCorrente + "_status_message") ? (string)Application.Current.Properties[Settings.TermostatoCorrente + "_status_message"] : ""; 
+        } 
+        private void UpdateStatusMessage(string message) 
+        {
+            Application.Current.Properties[Settings.TermostatoCorrente + "_status_message"] = message;
+            LoadStatusMessage();
+        }
+
+        private void CancelStatusMessage() 
+        {
+            UpdateStatusMessage("");
+        }
+        bool _holidayClicked = false;
+        public bool HolidayClicked
+        {
+            get => _holidayClicked;
+            set
+            {
+                if (_holidayClicked != value)
+                {
+                    _holidayClicked = value;
+                    OnPropertyChanged(nameof(HolidayClicked));
+                }
+            }
+        }
+        ObservableCollection<Termostato> _termostati;
+        public ObservableCollection<Termostato> Termostati
+        {
+            get
+            {
+                if (_termostati == null)
+                    _termostati = new ObservableCollection<Termostato>();
+                return _termostati;
+            }
+            set
+            {
+                if (_termostati != value)
+                {
+                    _termostati = value;
+                    OnPropertyChanged(nameof(Termostati));
+                }
+            }
+        }
+        Termostato _termostato;
+        public void RemoveTermostatoBinding()
+        {
+            termostatiPicker.RemoveBinding(Picker.SelectedItemProperty);
+        }
+        public void SetTermostatoBinding()
+        {
+            termostatiPicker.SetBinding(Picker.SelectedItemProperty, new Binding("Termostato"));
+        }
+        public Termostato Termostato
+        {
+            get { return _termostato; }
+            set
+            {
+                if (value != null)
+                {
+                    if (_termostato != value)
+                    {
+                        _termostato = value;
+                        page.HideToast();
+                        Settings.TermostatoCorrente = value.Seriale;
+                        LoadStatusMessage();
+                        if (!demo && !withoutRefresh)
+                        {
+                            StopTimers();
+                            StartRefreshTimer();
+                            Refresh();
+                        }
+                        termostatiPicker.ForceInvalidate();
+                        OnPropertyChanged(nameof(Termostato));
+                    }
+                }
+            }
+        }
+        bool withoutRefresh = false;
+        public void CambiaTermostatoSenzaRefresh(Termostato t)
+        {
+            withoutRefresh = true;
+            Termostato = t;
+            withoutRefresh = false;
+        }
+        static GestioneTermostato instance = null;
+        private GestioneTermostato(bool demo) 
+        {
+            InitializeComponent(); 
+            NavigationPage.SetHasNavigationBar(this, false);
+            var ratio = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Width;
+            sliderRow.Height = new GridLength(ratio>2?5:6, GridUnitType.Star);
+            this.demo = demo;
+
+            if (demo)
+            {
+                var toks = new ObservableCollection<Termostato>()
+                {
+                    new Termostato
+                    {
+                        Nome="demo",
+                        Seriale="demo"
+                    }
+                };
+
+                Termostati = toks;
+                Termostato = toks[0];
+                if (!Application.Current.Properties.ContainsKey(Termostato.Seriale + "_status"))
+                {
+                    StatusInfo = new Status
+                    {
+                        Cmd = 9,
+                        T_set_min = 15,
+                        T_set_max = 70,
+                        T_SetPoint = 35,
+                        T_Avg = 40,
+                        Country = "Europe/Rome"
+                    };
+                    Application.Current.Properties[Termostato.Seriale + "_status"] = JsonConvert.SerializeObject(StatusInfo);
+
+                }
+            }
+            else
+            {
+                InitMQTT();
+                InitRefreshTimer();
+                StartRefreshTimer();
+                Refresh();
+            }
+            if (Termostato != null && Application.Current.Properties.ContainsKey(Termostato.Seriale + "_status"))
+            {
+                StatusInfo = JsonConvert.DeserializeObject<Status>((string)Application.Current.Properties[Termostato.Seriale + "_status"]);
+
+                slider.MinTemperature = StatusInfo.T_set_min;
+                slider.MaxTemperature = StatusInfo.T_set_max;
+                slider.DesiredTemperature = StatusInfo.T_SetPoint < StatusInfo.T_set_min ? StatusInfo.T_set_min : StatusInfo.T_SetPoint > StatusInfo.T_set_max ? StatusInfo.T_set_max : StatusInfo.T_SetPoint;
+                slider.CurrentTemperature = StatusInfo.T_Avg;
+
+                if ((StatusInfo.Cmd & 1) != 0) //caldaia è accesa
+                {
+                    DisplayON();
+                }
+                else
+                {
+                    DisplayOFF();
+                }
+            }
+
+            HolidayPicker.MinimumDate = DateTime.Now.AddDays(1);
+            HolidayPicker.MaximumDate = DateTime.Now.AddDays(49);
+            HolidayPicker.NullableDate = null;
+
+            BindingContext = this;
+        }
+        private GestioneTermostato()
+        {
+            InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+            var ratio = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Width;
+            sliderRow.Height = new GridLength(ratio > 2 ? 5 : 6, GridUnitType.Star);
+            this.demo = false;
+
+            InitMQTT();
+            InitRefreshTimer();
+            StartRefreshTimer();
+            Refresh();
+            if (Termostato != null && Application.Current.Properties.ContainsKey(Termostato.Seriale + "_status"))
+            {
+                StatusInfo = JsonConvert.DeserializeObject<Status>((string)Application.Current.Properties[Termostato.Seriale + "_status"]);
+
+                slider.MinTemperature = StatusInfo.T_set_min;
+                slider.MaxTemperature = StatusInfo.T_set_max;
+                slider.DesiredTemperature = StatusInfo.T_SetPoint < StatusInfo.T_set_min ? StatusInfo.T_set_min : StatusInfo.T_SetPoint > StatusInfo.T_set_max ? StatusInfo.T_set_max : StatusInfo.T_SetPoint;
+                slider.CurrentTemperature = StatusInfo.T_Avg;
+
+                if ((StatusInfo.Cmd & 1) != 0) //caldaia è accesa
+                {
+                    DisplayON();
+                }
+                else
+                {
+                    DisplayOFF();
+                }
+            }
+
+            HolidayPicker.MinimumDate = DateTime.Now.AddDays(1);
+            HolidayPicker.MaximumDate = DateTime.Now.AddDays(49);
+            HolidayPicker.NullableDate = null;
+
+            BindingContext = this;
+        }
+        public double GetDesiredTemperature()
+        {
+            return slider.DesiredTemperature;
+        }
+        public void InvalidateSlider()
+        {
+            slider.Invalidate();
+        }
+        public static GestioneTermostato GetInstance()
+        {
+            return instance;
+        }
+        public static GestioneTermostato NewInstance()
+        {
+            instance = new GestioneTermostato();
+            return instance;
+        }
+        static GestioneTermostato demoInstance = null;
+        public static GestioneTermostato GetDemoInstance()
+        {
+            return demoInstance;
+        }
+        public static GestioneTermostato NewDemoInstance()
+        {
+            demoInstance = new GestioneTermostato(true);
+            return demoInstance;
+        }
+        void StopTimers()
+        {
+            StopRefreshTimer();
+        }
+        void InitMQTT()
+        {
+            var c = new X509Certificate(Convert.FromBase64String("MIIDQTCCAimgAwIBAgITBmyfz5m/jAo54vB4ikPmljZbyjANBgkqhkiG9w0BAQsFADA5MQswCQYDVQQGEwJVUzEPMA0GA1UEChMGQW1hem9uMRkwFwYDVQQDExBBbWF6b24gUm9vdCBDQSAxMB4XDTE1MDUyNjAwMDAwMFoXDTM4MDExNzAwMDAwMFowOTELMAkGA1UEBhMCVVMxDzANBgNVBAoTBkFtYXpvbjEZMBcGA1UEAxMQQW1hem9uIFJvb3QgQ0EgMTCCASIwDQYJKoZIhvcNAQEBBQADggEPADCCAQoCggEBALJ4gHHKeNXjca9HgFB0fW7Y14h29Jlo91ghYPl0hAEvrAIthtOgQ3pOsqTQNroBvo3bSMgHFzZM9O6II8c+6zf1tRn4SWiw3te5djgdYZ6k/oI2peVKVuRF4fn9tBb6dNqcmzU5L/qwIFAGbHrQgLKm+a/sRxmPUDgH3KKHOVj4utWp+UhnMJbulHheb4mjUcAwhmahRWa6VOujw5H5SNz/0egwLX0tdHA114gk957EWW67c4cX8jJGKLhD+rcdqsq08p8kDi1L93FcXmn/6pUCyziKrlA4b9v7LWIbxcceVOF34GfID5yHI9Y/QCB/IIDEgEw+OyQmjgSubJrIqg0CAwEAAaNCMEAwDwYDVR0TAQH/BAUwAwEB/zAOBgNVHQ8BAf8EBAMCAYYwHQYDVR0OBBYEFIQYzIU07LwMlJQuCFmcx7IQTgoIMA0GCSqGSIb3DQEBCwUAA4IBAQCY8jdaQZChGsV2USggNiMOruYou6r4lK5IpDB/G/wkjUu0yKGX9rbxenDIU5PMCCjjmCXPI6T53iHTfIUJrU6adTrCC2qJeHZERxhlbI1Bjjt/msv0tadQ1wUsN+gDS63pYaACbvXy8MWy7Vu33PqUXHeeE6V/Uq2V8viTO96LXFvKWlJbYK8U90vvo/ufQJVtMVT8QtPHRh8jrdkPSHCa2XV4cdFyQzR1bldZwgJcJmApzyMZFo6IQ6XU5MsI+yMRQ+hDKXJioaldXgjUkK642M4UwtBV8ob2xJNDd2ZhwLnoQdeXeGADbkpyrqXRfboQnoZsG4q5WTP468SQvvG5"));
+            var cert = new X509Certificate2(Convert.FromBase64String("CLIENT_CERTIFICATE_PFX_BASE64_PLACEHOLDER"), "CLIENT_CERTIFICATE_PASSWORD_PLACEHOLDER",
+                           X509KeyStorageFlags.Exportable);
+
+            options = new MqttClientOptionsBuilder()
+                .WithClientId(Guid.NewGuid().ToString())
+                .WithTcpServer(Settings.AWSHost, Settings.AWSPort, AddressFamily.Unspecified)
+                .WithAddressFamily(AddressFamily.InterNetwork)
+              
+                .WithTlsOptions(new MqttClientTlsOptionsBuilder()
+                    .UseTls()
+                    .WithClientCertificates(new X509Certificate2Collection(cert))
+                    .WithSslProtocols(SslProtocols.Tls12)
+                    .WithAllowUntrustedCertificates(false)
+                    .WithIgnoreCertificateChainErrors(false)
+                    .WithIgnoreCertificateRevocationErrors(true)
+									  .Build()
+									)
+                .Build();
+
+
+            mqttClient.ApplicationMessageReceivedAsync += HandleApplicationMessageReceivedAsync;
+            mqttClient.ConnectedAsync += HandleConnectedAsync;
+            mqttClient.DisconnectedAsync += HandleDisconnectedAsync;
+        }
+
+        public void Init(Termostato termostato)
+        {
+            init = true;
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                StatusInfo = new Status
+                {
+                    Cmd = 9,
+                    T_set_min = 15,
+                    T_set_max = 70,
+                    T_SetPoint = 35,
+                    T_Avg = 30,
+                    Country = "Europe/Rome"
+                };
+                var newToks = new ObservableCollection<Termostato>();
+                for (var i = 0; i < Termostati.Count; i++)
+                {
+                    if (!Termostati[i].Seriale.Equals(termostato.Seriale))
+                    {
+                        newToks.Add(Termostati[i]);
+                    }
+                }
+                newToks.Add(termostato);
+                Termostati = newToks;
+                Termostato = termostato;
+            });
+        }
+
+        void InitRefreshTimer()
+        {
+            var sec = Settings.TimeBeforeNextRefresh;
+            refreshTimer = new System.Timers.Timer(sec * 1000);
+            refreshTimer.Elapsed += (sender, e) =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Console.WriteLine("DateTime.Now - lastCommandTime = "+ (DateTime.Now - lastCommandTime).TotalSeconds.ToString() + " s = "+sec.ToString());
+
+
+                    if (Navigation.NavigationStack.Count > 0 && Navigation.NavigationStack[Navigation.NavigationStack.Count - 1] == this && !HolidayClicked && !IsDragging && !IsConfirming)
+                    {
+                        if (timer == null || !timer.Enabled)
+                        {
+                            Refresh();
+                        }
+                    }
+                });
+            };
+        }
+        void StartRefreshTimer()
+        {
+            if (refreshTimer != null && !refreshTimer.Enabled)
+            {
+                Console.WriteLine(DateTime.Now.ToString()+": START REFRESH");
+                refreshTimer.Start();
+            }
+        }
+        void StopRefreshTimer()
+        {
+            if (refreshTimer != null && refreshTimer.Enabled)
+            {
+                Console.WriteLine(DateTime.Now.ToString() + ": STOP REFRESH");
+                refreshTimer.Stop();
+            }
+        }
+
+        public void UpdateToast() {
+            if (StatusInfo == null)
+            {
+                return;
+            }
+
+            if (StatusInfo.VolatileErrors > 0 || StatusInfo.NonVolatileErrors > 0 || (StatusInfo.WaterHeaterSts & 0x08) != 0)
+            {
+                string msg = "";
+                if ((StatusInfo.WaterHeaterSts & 0x08) != 0)
+                {
+                    msg += getPrefix() + AppResources.info_antibacterical + "\n";
+                }
+                if (StatusInfo.VolatileErrors > 0 || StatusInfo.NonVolatileErrors > 0)
+                {
+                    msg += AppResources.gestioneTermostatoCS_errorList + "\n";
+                    if ((StatusInfo.VolatileErrors & 0x01) != 0)
+                    {
+                        msg += getPrefix() + AppResources.NTC1_CC + "\n";
+                    }
+                    if ((StatusInfo.VolatileErrors & 0x02) != 0)
+                    {
+                        msg += getPrefix() + AppResources.NTC1_CA + "\n";
+                    }
+                    if ((StatusInfo.VolatileErrors & 0x04) != 0)
+                    {
+                        msg += getPrefix() + AppResources.NTC2_CC + "\n";
+                    }
+                    if ((StatusInfo.VolatileErrors & 0x08) != 0)
+                    {
+                        msg += getPrefix() + AppResources.NTC2_CA + "\n";
+                    }
+                    if ((StatusInfo.VolatileErrors & 0x10) != 0)
+                    {
+                        msg += getPrefix() + AppResources.DELTA_SONDE + "\n";
+                    }
+                    if ((StatusInfo.VolatileErrors & 0x20) != 0)
+                    {
+                        msg += getPrefix() + AppResources.ERROR_MISSING_COMM + "\n";
+                    }
+                    if ((StatusInfo.VolatileErrors & 0x40) != 0)
+                    {
+                        msg += getPrefix() + AppResources.LOW_HEATING_RATE + "\n";
+                    }
+                    if ((StatusInfo.NonVolatileErrors & 0x01) != 0)
+                    {
+                        msg += getPrefix() + AppResources.ERROR_OVERHEATING + "\n";
+                    }
+                    if ((StatusInfo.NonVolatileErrors & 0x08) != 0)
+                    {
+                        msg += getPrefix() + AppResources.DRY_HEATING + "\n";
+                    }
+                    if ((StatusInfo.NonVolatileErrors & 0x10) != 0)
+                    {
+                        msg += getPrefix() + AppResources.NTC1_OVERHEATING + "\n";
+                    }
+                    if ((StatusInfo.NonVolatileErrors & 0x20) != 0)
+                    {
+                        msg += getPrefix() + AppResources.NTC2_OVERHEATING + "\n";
+                    }
+                    if ((StatusInfo.NonVolatileErrors & 0x40) != 0)
+                    {
+                        msg += getPrefix() + AppResources.ERROR_BAD_DATA_FLASH + "\n";
+                    }
+                    if ((StatusInfo.NonVolatileErrors & 0x02) != 0)
+                    {
+                        msg += getPrefix() + AppResources.ERROR_TAMBIENT + "\n";
+                    }
+                }
+                msg = replacePrefixIfArabic(msg);
+                page.DisplayToast(msg, 6);
+            }
+            else
+            {
+                page.HideToast();
+            }
+        }
+        public Task HandleApplicationMessageReceivedAsync(MqttApplicationMessageReceivedEventArgs eventArgs)
+        {
+            Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+            if (init)
+            {
+                init = false;
+                Device.BeginInvokeOnMainThread(() => { UpdateToast(); });
+            }
+            return Task.Run(() =>
+            {
+                try
+                {
+                    var s = Encoding.UTF8.GetString(eventArgs.ApplicationMessage.Payload);
+                    StatusInfo = JsonConvert.DeserializeObject<Status>(s);
+
+                    Application.Current.Properties[Termostato.Seriale+"_status"] = s;
+
+
+
+                    slider.IsSampling = true;
+
+
+                    if (StatusInfo.T_SetPoint > StatusInfo.T_set_max)
+                    {
+                        StatusInfo.T_SetPoint = StatusInfo.T_set_max;
+                    }
+
+                    Device.BeginInvokeOnMainThread(() => { UpdateToast(); });
+
+
+                    if (!IsDragging && !IsConfirming)
+                    {
+                        slider.MinTemperature = StatusInfo.T_set_min;
+                        slider.MaxTemperature = StatusInfo.T_set_max;
+                        slider.DesiredTemperature = StatusInfo.T_SetPoint < StatusInfo.T_set_min ? StatusInfo.T_set_min : StatusInfo.T_SetPoint > StatusInfo.T_set_max ? StatusInfo.T_set_max : StatusInfo.T_SetPoint;
+                    }
+                    slider.CurrentTemperature = StatusInfo.T_Avg;
+                    if ((StatusInfo.WaterHeaterSts & 0x01) != 0)
+                    {
+                        DisplayON();
+                    }
+                    else
+                    {
+                        DisplayOFF();
+                    }
+
+                    if ((StatusInfo.V_pack_cur_Imp>>16)>0)
+                    {
+                        HeatingProgress = true;
+                    } 
+                    else
+                    {
+                        HeatingProgress = false;
+                    }
+
+                    if ((StatusInfo.Cmd & 8) != 0)
+                    {
+                        ManualBtn.State = true;
+                        HolidayClicked = false;
+                        ProgramBtn.State = false;
+                        EcoBtn.State = false;
+                        OnOffBtn.State = false;
+                    }
+                    else if ((StatusInfo.Cmd & 16) != 0)
+                    {
+                        ManualBtn.State = false;
+                        HolidayClicked = true;
+                        ProgramBtn.State = false;
+                        EcoBtn.State = false;
+                        OnOffBtn.State = false;
+                    }
+                    else if ((StatusInfo.Cmd & 16384) != 0)
+                    {
+                        Device.BeginInvokeOnMainThread(() => { toggleCmdOff(); });
+                        if (Application.Current.Properties.ContainsKey(Settings.TermostatoCorrente + "_eco_OnFlag_" + ((App)Application.Current).UniqueDeviceID) && (bool)Application.Current.Properties[Settings.TermostatoCorrente + "_eco_OnFlag_" + ((App)Application.Current).UniqueDeviceID])
+                        {
+                            Device.BeginInvokeOnMainThread(() => { turnOnEcoOptimization(false); });
+                        }
+                        ManualBtn.State = false;
+                        HolidayBtn.State = false;
+                        HolidayClicked = false;
+                        ProgramBtn.State = false;
+                        EcoBtn.State = true;
+                        OnOffBtn.State = false;
+                        disableHolidayUI();
+                    }
+                    else if ((StatusInfo.Cmd & 1) == 0)
+                    {
+                        if (!HolidayClicked)
+                        {
+                            OnOffBtn.State = false;
+                            if (ManualBtn.State)
+                            {
+                                turnOffManual();
+                            }
+                            else if (HolidayBtn.State)
+                            {
+                                turnOffHoliday();
+                            }
+                            else if (EcoBtn.State)
+                            {
+                                Device.BeginInvokeOnMainThread(() => { toggleCmdOff(); });
+                                turnOffEcoOptimization();
+                            }
+                        }
+                        else //HolidayClicked==true
+                        {
+                            if (!HolidayBtn.State)
+                            {
+                                turnOnHoliday(StatusInfo.HolidayEndTime>0? getDateTimeFromTimestamp(StatusInfo.HolidayEndTime):null);
+                            }
+                            else
+                            {
+                                DateTime? filter = StatusInfo.HolidayEndTime > 0 ? getDateTimeFromTimestamp(StatusInfo.HolidayEndTime) : null;
+                                setSliderBackGroundFilter(filter);
+                                setHolidayText(filter);
+                            }
+                        }
+                    } else if ((StatusInfo.Cmd & 4) != 0)
+                    {
+                        ManualBtn.State = true;
+                        HolidayBtn.State = false;
+                        HolidayClicked = false;
+                        ProgramBtn.State = false;
+                        EcoBtn.State = false;
+                        OnOffBtn.State = false;
+                        disableHolidayUI();
+                    }
+                    else
+                    {
+                        ProgramBtn.State = true;
+                        ManualBtn.State = false;
+                        HolidayBtn.State = false;
+                        EcoBtn.State = false;
+                        HolidayClicked = false;
+                        OnOffBtn.State = false;
+                        disableHolidayUI();
+                    }
+
+                }
+                catch (Exception ex)
+                {
+                    RollbarLocator.RollbarInstance.Error(ex);
+                }
+            });
+        }
+        string replacePrefixIfArabic(string s) {
+            string output = s;
+            if (ElveMex.Global.GlobalResources.Current.IsArabic.HasValue) {
+                if (ElveMex.Global.GlobalResources.Current.IsArabic.Value) {
+                    string pattern = @"- ([AEI]\d+) -";
+                    output = System.Text.RegularExpressions.Regex.Replace(output, pattern, "ـ $1 ـ");
+                }
+            }
+            return output;
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+
+namespace ElveMex
+{
+    public class Interval<T> where T : struct, System.IComparable
+    {
+        public T Start { get; set; }
+        public T End { get; set; }
+        public Interval(T start, T end)
+        {
+            Start = start;
+            End = end;
+        }
+
+        public bool InRange(T value)
+        {
+            // Exclusive at both ends: Start or End itself is out, and if End does not exceed
+            // Start, nothing is in range.
+            return value.CompareTo(this.Start) > 0 && this.End.CompareTo(value) > 0;
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (obj == null || !(obj is Interval<T>))
+            {
+                return false;
+            }
+
+            var first = this;
+            var second = (Interval<T>)obj;
+            return first.Start.Equals(second.Start) && first.End.Equals(second.End);
+        }
+
+        public override int GetHashCode()
+        {
+            // Hashes the same pair Equals compares, so equal intervals hash alike.
+            var hashCode = new ValueTuple<T, T>(Start, End);
+            return hashCode.GetHashCode();
+        }
+    }
+}

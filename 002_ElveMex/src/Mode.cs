@@ -1,0 +1,8 @@
+namespace ElveMex
+{
+    public class Mode
+    {
+        public string Value { get; set; }
+        public string Name { get; set; }
+    }
+}

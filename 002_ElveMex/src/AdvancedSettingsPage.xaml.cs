@@ -61,7 +61,7 @@ namespace ElveMex
 		async void ImpostazioniBtn_Clicked(object sender, System.EventArgs e)
 		{
 			// The menu closes only after the settings page has been pushed.
-			await Navigation.PushAsync(new SettingsPage(advanced: true));
+			await Navigation.PushAsync(new SettingsPage(isTComfortVisible: true));
 
 			page.CloseMenu();
 		}

@@ -1,5 +1,4 @@
 using System;
-using ElveMex.Connection;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

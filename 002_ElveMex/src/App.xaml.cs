@@ -34,6 +34,9 @@ namespace ElveMex
         // Setting for safeArea
         public static Thickness safeAreaInsets { get; set; }
 
+        // Identifies this device, set by the platform's head
+        public string UniqueDeviceID { get; set; }
+
         public App()
         {
             InitializeComponent();

@@ -2,7 +2,6 @@ using Rollbar;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ElveMex.Events;
 using ElveMex.Global;
 using Xamarin.Essentials;
 using Xamarin.Forms;

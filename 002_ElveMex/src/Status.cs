@@ -65,5 +65,35 @@ namespace ElveMex
 
         public int Time_prog { get; set; }
         public string Country { get; set; }
+
+        /// <summary>
+        /// The upper 16 bits are the heating element's current; above 0 the heater is heating.
+        /// </summary>
+        public int V_pack_cur_Imp { get; set; }
+
+        /// <summary>
+        /// End of the holiday, as a Unix timestamp in seconds; 0 when none is set.
+        /// </summary>
+        public long HolidayEndTime { get; set; }
+
+        /// <summary>
+        /// Bits of Cmd: 1 is power, 4 boost, 16 program, 64 holiday.
+        /// </summary>
+        public enum CmdMask
+        {
+            WHCmdOnMask = 0x01,
+            WHCmdBoostMask = 0x04,
+            WHCmdProgBypass = 0x10,
+            WHCmdHolidayMask = 0x40
+        }
+
+        /// <summary>
+        /// Bits of WaterHeaterSts beside those of WaterHeaterSts: Wi-Fi configured is WIFI_ACTIVE.
+        /// </summary>
+        public enum StsMask
+        {
+            WHStsWifiConfiguredMask = ElveMex.WaterHeaterSts.WIFI_ACTIVE,
+            WHStsFatalErrorMask = 0x40
+        }
     }
 }

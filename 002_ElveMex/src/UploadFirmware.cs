@@ -1,5 +1,4 @@
 using MQTTnet;
-using MQTTnet.Client;
 using Newtonsoft.Json;
 using System;
 using Xamarin.Forms;

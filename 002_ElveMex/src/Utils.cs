@@ -141,7 +141,7 @@ namespace ElveMex
             return a - b * Math.Floor(a / b);
         }
 
-        public static void PreventMultiClick(Button button)
+        public static void PreventMultiClick(this Button button)
         {
             button.IsEnabled = false;
             // The callback returns false, so the timer fires once after one second. Re-enabling is
@@ -264,11 +264,16 @@ namespace ElveMex
 
         #region Temperature
         //https://www.rapidtables.com/convert/temperature/celsius-to-fahrenheit.html
-        public static int FromCelsiusToFahrenheit(double C)
+        public static int FromCelsiusToFahrenheit(this double C)
         {
             // Convert.ToInt32 rounds halves to even, so 22.5 °C gives 40.5, which becomes 40, and
             // the result is 72 °F. The result is always whole degrees.
             return Convert.ToInt32(C * 9 / 5) + 32;
+        }
+
+        public static int FromCelsiusToFahrenheit(this int C)
+        {
+            return FromCelsiusToFahrenheit((double)C);
         }
 
         public static int FromFahrenheitToCelsius(double F)
@@ -276,7 +281,7 @@ namespace ElveMex
             return Convert.ToInt32((F - 32) * 5 / 9);
         }
 
-        public static double ForceCelsiusValue(double value)
+        public static double ForceCelsiusValue(this double value)
         {
             // Any unit other than Celsius is read as Fahrenheit, and the value comes back as whole
             // degrees.

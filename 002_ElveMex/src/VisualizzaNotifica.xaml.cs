@@ -1,5 +1,4 @@
 using System;
-using ElveMex.Resources;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Newtonsoft.Json;

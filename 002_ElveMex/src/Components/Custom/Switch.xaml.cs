@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ElveMex.Components.Custom
 {
-    [XamlFilePath("Custom\\Switch.xaml")]
     public partial class Switch : ContentView
     {
         public Switch()

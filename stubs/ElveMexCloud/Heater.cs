@@ -109,8 +109,8 @@ namespace ElveMexCloud
                         replies.Add(("PRG", ProgramJson()));
                         return replies;
                     case "SET_PRG":
+                        // The app awaits no answer here: it follows with SET_STATUS, which is answered.
                         ApplyProgram(JObject.Parse(payload));
-                        replies.Add(("PRG", ProgramJson()));
                         return replies;
                     case "SET_OTA":
                         LastOta = JsonConvert.DeserializeObject<OtaRecord>(payload);

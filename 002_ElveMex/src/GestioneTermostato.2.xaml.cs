@@ -2,14 +2,11 @@ using System;
 using System.Threading.Tasks;
 using Teltarel.ZoneInfo;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Extensions.ManagedClient;
 using MQTTnet.Packets;
 using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 using Microcharts;
 using Microcharts.Forms;
@@ -17,14 +14,10 @@ using SkiaSharp;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using ElveMex.Global;
-using ElveMex.Models;
-using ElveMex.Views;
 using Newtonsoft.Json;
 using ElveMex.Components.Custom;
 using System.Timers;
 using Xamarin.CommunityToolkit.UI.Views;
-using ElveMex.Models.Weather;
-using ElveMex.Models.Geocoding;
 using ElveMex.Resx;
 using AppResources = ElveMex.Resx.AppResources;
 using System.Security.Cryptography;
@@ -34,7 +27,6 @@ namespace ElveMex
 {
     // Learn more about making custom code visible in the Xamarin.Forms previewer
     // by visiting https://aka.ms/xamarinforms-previewer
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GestioneTermostato : ContentPage
     {
         private String getPrefix()

@@ -5,12 +5,10 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Packets;
 using MQTTnet.Protocol;
 using Newtonsoft.Json;
 using ElveMex.Components.Custom;
-using ElveMex.Frames;
 using ElveMex.Global;
 using ElveMex.Resx;
 using Xamarin.Essentials;
@@ -194,7 +192,7 @@ namespace ElveMex
             // Details need a stored status for this thermostat.
             if (Application.Current.Properties.ContainsKey(Termostato.Seriale + "_status"))
             {
-                await Navigation.PushAsync(new Frames.Dettagli());
+                await Navigation.PushAsync(new Dettagli());
             }
             else {
                 await DisplayAlert(AppResources.error_msg, AppResources.gestioneTermostatoCS_noThermostat, AppResources.close_msg);
@@ -206,7 +204,7 @@ namespace ElveMex
         {
             if (Application.Current.Properties.ContainsKey(Termostato.Seriale + "_status"))
             {
-                await Navigation.PushAsync(new Frames.Diagnostica());
+                await Navigation.PushAsync(new Diagnostica());
             }
             else {
                 await DisplayAlert(AppResources.error_msg, AppResources.gestioneTermostatoCS_noThermostat, AppResources.close_msg);
@@ -216,7 +214,7 @@ namespace ElveMex
 
         async void AboutBtn_Clicked(object sender, EventArgs e)
         {
-            await Navigation.PushAsync(new Frames.Info());
+            await Navigation.PushAsync(new Info());
             page.CloseMenu();
         }
 
@@ -228,20 +226,20 @@ namespace ElveMex
 
         async void UpdateFirmwareBtn_Clicked(object sender, EventArgs e)
         {
-            await Navigation.PushAsync(new Frames.UploadFirmware(mqttClient, options));
+            await Navigation.PushAsync(new UploadFirmware(mqttClient, options));
             page.CloseMenu();
         }
 
         async void AggiungiImportaBtn_Clicked(object sender, EventArgs e)
         {
-            await Navigation.PushAsync(new Frames.AggiungiImportaTermostato());
+            await Navigation.PushAsync(new AggiungiImportaTermostato());
             page.CloseMenu();
         }
 
 
         async void ListaTermostatiBtn_Clicked(object sender, EventArgs e)
         {
-            await Navigation.PushAsync(new Frames.ListaTermostati(Termostati));
+            await Navigation.PushAsync(new ListaTermostati(Termostati));
             page.CloseMenu();
         }
 
@@ -297,7 +295,7 @@ namespace ElveMex
                 }
 
                 UserDialogs.Instance.HideLoading();
-                await Navigation.PushAsync(new Frames.StoricoNotifiche(notifiche));
+                await Navigation.PushAsync(new StoricoNotifiche(notifiche));
                 page.CloseMenu();
             }
             catch (Exception e1)
@@ -309,7 +307,7 @@ namespace ElveMex
 
         async void ConsumiBtn_Clicked(object sender, EventArgs e)
         {
-            await Navigation.PushAsync(new Frames.Consumi());
+            await Navigation.PushAsync(new Consumi());
             page.CloseMenu();
         }
 

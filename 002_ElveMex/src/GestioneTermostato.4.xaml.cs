@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 
 using Acr.UserDialogs;
@@ -12,17 +13,14 @@ using Microcharts;
 using Newtonsoft.Json;
 using Plugin.FirebasePushNotification;
 
-using ElveMex.Bluetooth;
 using ElveMex.Components.Custom;
 using ElveMex.Global;
-using ElveMex.Model;
 using ElveMex.Resx;
 
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 namespace ElveMex
 {
@@ -30,7 +28,7 @@ namespace ElveMex
     {
         static readonly HttpClient client = new HttpClient();
 
-        void OnMessageArrived(object sender, MQTTnet.Client.MqttApplicationMessageReceivedEventArgs eventArgs)
+        void OnMessageArrived(object sender, MQTTnet.MqttApplicationMessageReceivedEventArgs eventArgs)
         {
             // Removes the add/import pages that sit below this one, so that Back skips them once
             // the heater has answered. The Count > 3 check keeps the index at Count - 3 in range.

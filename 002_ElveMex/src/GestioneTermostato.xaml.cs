@@ -1,5 +1,4 @@
 using MQTTnet;
-using MQTTnet.Client;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
@@ -35,7 +34,7 @@ namespace ElveMex
             {
                 if (_mqttClient == null)
                 {
-                    _mqttClient = new MqttFactory().CreateMqttClient();
+                    _mqttClient = new MqttClientFactory().CreateMqttClient();
                 }
                 return _mqttClient;
             }
@@ -52,11 +51,9 @@ namespace ElveMex
         bool IsConfirming = false;
         bool RefreshRequested = false;
 
-        Prog _prog;
         bool openProgAnswer;
         bool progRequested;
         bool openSettingsOnProg;
-        OnOffButton _currentButton;
         OnOffButton prevButton;
         double prevTemp;
 
@@ -338,7 +335,7 @@ namespace ElveMex
         void InitMQTT()
         {
             var c = new X509Certificate(Convert.FromBase64String("MIIDQTCCAimgAwIBAgITBmyfz5m/jAo54vB4ikPmljZbyjANBgkqhkiG9w0BAQsFADA5MQswCQYDVQQGEwJVUzEPMA0GA1UEChMGQW1hem9uMRkwFwYDVQQDExBBbWF6b24gUm9vdCBDQSAxMB4XDTE1MDUyNjAwMDAwMFoXDTM4MDExNzAwMDAwMFowOTELMAkGA1UEBhMCVVMxDzANBgNVBAoTBkFtYXpvbjEZMBcGA1UEAxMQQW1hem9uIFJvb3QgQ0EgMTCCASIwDQYJKoZIhvcNAQEBBQADggEPADCCAQoCggEBALJ4gHHKeNXjca9HgFB0fW7Y14h29Jlo91ghYPl0hAEvrAIthtOgQ3pOsqTQNroBvo3bSMgHFzZM9O6II8c+6zf1tRn4SWiw3te5djgdYZ6k/oI2peVKVuRF4fn9tBb6dNqcmzU5L/qwIFAGbHrQgLKm+a/sRxmPUDgH3KKHOVj4utWp+UhnMJbulHheb4mjUcAwhmahRWa6VOujw5H5SNz/0egwLX0tdHA114gk957EWW67c4cX8jJGKLhD+rcdqsq08p8kDi1L93FcXmn/6pUCyziKrlA4b9v7LWIbxcceVOF34GfID5yHI9Y/QCB/IIDEgEw+OyQmjgSubJrIqg0CAwEAAaNCMEAwDwYDVR0TAQH/BAUwAwEB/zAOBgNVHQ8BAf8EBAMCAYYwHQYDVR0OBBYEFIQYzIU07LwMlJQuCFmcx7IQTgoIMA0GCSqGSIb3DQEBCwUAA4IBAQCY8jdaQZChGsV2USggNiMOruYou6r4lK5IpDB/G/wkjUu0yKGX9rbxenDIU5PMCCjjmCXPI6T53iHTfIUJrU6adTrCC2qJeHZERxhlbI1Bjjt/msv0tadQ1wUsN+gDS63pYaACbvXy8MWy7Vu33PqUXHeeE6V/Uq2V8viTO96LXFvKWlJbYK8U90vvo/ufQJVtMVT8QtPHRh8jrdkPSHCa2XV4cdFyQzR1bldZwgJcJmApzyMZFo6IQ6XU5MsI+yMRQ+hDKXJioaldXgjUkK642M4UwtBV8ob2xJNDd2ZhwLnoQdeXeGADbkpyrqXRfboQnoZsG4q5WTP468SQvvG5"));
-            var cert = new X509Certificate2(Convert.FromBase64String("CLIENT_CERTIFICATE_PFX_BASE64_PLACEHOLDER"), "CLIENT_CERTIFICATE_PASSWORD_PLACEHOLDER",
+            var cert = new X509Certificate2(Convert.FromBase64String(Settings.ClientCertificate), Settings.ClientCertificatePassword,
                            X509KeyStorageFlags.Exportable);
 
             options = new MqttClientOptionsBuilder()
@@ -358,7 +355,8 @@ namespace ElveMex
                 .Build();
 
 
-            mqttClient.ApplicationMessageReceivedAsync += HandleApplicationMessageReceivedAsync;
+            // OnMessageArrived handles both replies, STATUS and PRG, by their topic.
+            mqttClient.ApplicationMessageReceivedAsync += e => { OnMessageArrived(mqttClient, e); return Task.CompletedTask; };
             mqttClient.ConnectedAsync += HandleConnectedAsync;
             mqttClient.DisconnectedAsync += HandleDisconnectedAsync;
         }
@@ -563,19 +561,19 @@ namespace ElveMex
 
                     if ((StatusInfo.Cmd & 8) != 0)
                     {
-                        ManualBtn.State = true;
+                        ManualBtn.ON = true;
                         HolidayClicked = false;
-                        ProgramBtn.State = false;
-                        EcoBtn.State = false;
-                        OnOffBtn.State = false;
+                        ProgramBtn.ON = false;
+                        EcoBtn.ON = false;
+                        OnOffBtn.ON = false;
                     }
                     else if ((StatusInfo.Cmd & 16) != 0)
                     {
-                        ManualBtn.State = false;
+                        ManualBtn.ON = false;
                         HolidayClicked = true;
-                        ProgramBtn.State = false;
-                        EcoBtn.State = false;
-                        OnOffBtn.State = false;
+                        ProgramBtn.ON = false;
+                        EcoBtn.ON = false;
+                        OnOffBtn.ON = false;
                     }
                     else if ((StatusInfo.Cmd & 16384) != 0)
                     {
@@ -584,28 +582,28 @@ namespace ElveMex
                         {
                             Device.BeginInvokeOnMainThread(() => { turnOnEcoOptimization(false); });
                         }
-                        ManualBtn.State = false;
-                        HolidayBtn.State = false;
+                        ManualBtn.ON = false;
+                        HolidayBtn.ON = false;
                         HolidayClicked = false;
-                        ProgramBtn.State = false;
-                        EcoBtn.State = true;
-                        OnOffBtn.State = false;
+                        ProgramBtn.ON = false;
+                        EcoBtn.ON = true;
+                        OnOffBtn.ON = false;
                         disableHolidayUI();
                     }
                     else if ((StatusInfo.Cmd & 1) == 0)
                     {
                         if (!HolidayClicked)
                         {
-                            OnOffBtn.State = false;
-                            if (ManualBtn.State)
+                            OnOffBtn.ON = false;
+                            if (ManualBtn.ON)
                             {
                                 turnOffManual();
                             }
-                            else if (HolidayBtn.State)
+                            else if (HolidayBtn.ON)
                             {
                                 turnOffHoliday();
                             }
-                            else if (EcoBtn.State)
+                            else if (EcoBtn.ON)
                             {
                                 Device.BeginInvokeOnMainThread(() => { toggleCmdOff(); });
                                 turnOffEcoOptimization();
@@ -613,7 +611,7 @@ namespace ElveMex
                         }
                         else //HolidayClicked==true
                         {
-                            if (!HolidayBtn.State)
+                            if (!HolidayBtn.ON)
                             {
                                 turnOnHoliday(StatusInfo.HolidayEndTime>0? getDateTimeFromTimestamp(StatusInfo.HolidayEndTime):null);
                             }
@@ -626,22 +624,22 @@ namespace ElveMex
                         }
                     } else if ((StatusInfo.Cmd & 4) != 0)
                     {
-                        ManualBtn.State = true;
-                        HolidayBtn.State = false;
+                        ManualBtn.ON = true;
+                        HolidayBtn.ON = false;
                         HolidayClicked = false;
-                        ProgramBtn.State = false;
-                        EcoBtn.State = false;
-                        OnOffBtn.State = false;
+                        ProgramBtn.ON = false;
+                        EcoBtn.ON = false;
+                        OnOffBtn.ON = false;
                         disableHolidayUI();
                     }
                     else
                     {
-                        ProgramBtn.State = true;
-                        ManualBtn.State = false;
-                        HolidayBtn.State = false;
-                        EcoBtn.State = false;
+                        ProgramBtn.ON = true;
+                        ManualBtn.ON = false;
+                        HolidayBtn.ON = false;
+                        EcoBtn.ON = false;
                         HolidayClicked = false;
-                        OnOffBtn.State = false;
+                        OnOffBtn.ON = false;
                         disableHolidayUI();
                     }
 
@@ -652,6 +650,95 @@ namespace ElveMex
                 }
             });
         }
+        /// <summary>
+        /// Shows the power command as off: bit 1 of the shown Cmd is cleared with the power button.
+        /// </summary>
+        void toggleCmdOff()
+        {
+            StatusInfo.Cmd &= ~1;
+            OnOffBtn.ON = false;
+        }
+
+        /// <summary>
+        /// Eco optimization is remembered per heater and per phone; save stores that flag.
+        /// </summary>
+        void turnOnEcoOptimization(bool save)
+        {
+            if (save)
+            {
+                Application.Current.Properties[Settings.TermostatoCorrente + "_eco_OnFlag_" + ((App)Application.Current).UniqueDeviceID] = true;
+            }
+            EcoBtn.ON = true;
+            slider.IsActive = false;
+        }
+
+        void turnOffEcoOptimization()
+        {
+            Application.Current.Properties.Remove(Settings.TermostatoCorrente + "_eco_OnFlag_" + ((App)Application.Current).UniqueDeviceID);
+            EcoBtn.ON = false;
+        }
+
+        void turnOffManual()
+        {
+            ManualBtn.ON = false;
+            slider.IsActive = false;
+        }
+
+        /// <summary>
+        /// end is the day the holiday stops, or null when the heater did not say.
+        /// </summary>
+        void turnOnHoliday(DateTime? end)
+        {
+            HolidayBtn.ON = true;
+            slider.IsActive = false;
+            setSliderBackGroundFilter(end);
+            setHolidayText(end);
+        }
+
+        void turnOffHoliday()
+        {
+            HolidayBtn.ON = false;
+            disableHolidayUI();
+        }
+
+        /// <summary>
+        /// HolidayEndTime is a Unix time in seconds; the result is the phone's local time.
+        /// </summary>
+        DateTime getDateTimeFromTimestamp(long timestamp)
+        {
+            return Utils.UnixTimeStampToDateTime(timestamp).ToLocalTime();
+        }
+
+        /// <summary>
+        /// While a holiday runs until a known day the dial is dimmed; null shows it as usual.
+        /// </summary>
+        void setSliderBackGroundFilter(DateTime? filter)
+        {
+            slider.Opacity = filter.HasValue ? 0.5 : 1;
+        }
+
+        void setHolidayText(DateTime? filter)
+        {
+            if (filter.HasValue)
+            {
+                UpdateStatusMessage(string.Format(AppResources.gestioneTermostatoCS_stopHoliday, filter.Value.ToString("dd/MM/yyyy")));
+            }
+            else
+            {
+                CancelStatusMessage();
+            }
+        }
+
+        /// <summary>
+        /// Clears the chosen holiday day, the dimmed dial and the holiday text.
+        /// </summary>
+        void disableHolidayUI()
+        {
+            HolidayPicker.NullableDate = null;
+            setSliderBackGroundFilter(null);
+            setHolidayText(null);
+        }
+
         string replacePrefixIfArabic(string s) {
             string output = s;
             if (ElveMex.Global.GlobalResources.Current.IsArabic.HasValue) {

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+using Acr.UserDialogs;
+using ElveMex.Droid;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace ElveMex.Tests
+{
+    /// <summary>
+    /// The app started in-process by the head's own setup (MainActivity.Start), on a data folder of its
+    /// own (Preferences and Application.Properties), with the screen printing to Output. Settings, when
+    /// given, are written to a settings file and passed as --settings is. Dispose stops the app and
+    /// deletes the folder.
+    /// </summary>
+    public sealed class AppSession : IDisposable
+    {
+        public AppSession(IDictionary<string, object> settings = null)
+        {
+            DataFolder = Path.Combine(Path.GetTempPath(), "elvemex-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataFolder);
+            Host.DataFolder = DataFolder;
+            Preferences.FilePath = Path.Combine(DataFolder, "preferences.json");
+            if (settings != null)
+            {
+                SettingsFile = Path.Combine(DataFolder, "cloud-settings.json");
+                File.WriteAllText(SettingsFile, JsonSerializer.Serialize(settings));
+            }
+            // A loading message left by an earlier test would not be there on a new start.
+            UserDialogs.Instance.HideLoading();
+            Start();
+        }
+
+        public string DataFolder { get; }
+
+        public string SettingsFile { get; }
+
+        public App App { get; private set; }
+
+        public Screen Screen { get; private set; }
+
+        public StringWriter Output { get; private set; }
+
+        /// <summary>
+        /// The app stops (saving its Properties) and starts again on the same data.
+        /// </summary>
+        public void Restart()
+        {
+            Host.Stop();
+            Start();
+        }
+
+        /// <summary>
+        /// Runs one screen command and returns what the screen printed for it.
+        /// </summary>
+        public string Do(string command)
+        {
+            var before = Output.GetStringBuilder().Length;
+            Screen.Execute(command);
+            return Output.ToString().Substring(before);
+        }
+
+        /// <summary>
+        /// The visible control of the top page with this x:Name or text.
+        /// </summary>
+        public T Find<T>(string nameOrText) where T : Element
+        {
+            return Host.Find<T>(nameOrText);
+        }
+
+        public void Dispose()
+        {
+            Host.Stop();
+            Directory.Delete(DataFolder, true);
+        }
+
+        void Start()
+        {
+            Output = new StringWriter();
+            (App, Screen) = MainActivity.Start(SettingsFile, TextReader.Null, Output);
+        }
+    }
+}

@@ -44,10 +44,12 @@ namespace ElveMex.Tests
 
                     Assert.Equal(DeviceOrientations.Portrait, CrossDeviceOrientation.Current.LockedOrientation);
 
+                    // After a restart the Properties are there, and the page fills in the settings again.
                     Host.Invoke(() => phone.App.Properties["kept"] = 42);
+                    phone.Do("type username someone@example.com");
                     phone.Restart();
                     Assert.Equal(42, Host.Invoke(() => phone.App.Properties["kept"]));
-                    Assert.StartsWith("--- Login ---", phone.Do("show"));
+                    Assert.Contains("Entry username \"mario@example.com\"", phone.Do("show"));
                 }
 
                 // A managed device language is used, and kept when the device's changes.

@@ -90,6 +90,21 @@ namespace ElveMexCloud
             Stop();
         }
 
+        /// <summary>
+        /// The app's settings that point it at this cloud, by the names of its Settings.
+        /// </summary>
+        public Dictionary<string, object> AppSettings()
+        {
+            return new Dictionary<string, object>
+            {
+                { "ServerUrl", ServerUrl },
+                { "AWSHost", IPAddress.Loopback.ToString() },
+                { "AWSPort", MqttPort },
+                { "ClientCertificate", ClientCertificatePfxBase64 },
+                { "ClientCertificatePassword", ClientCertificatePassword }
+            };
+        }
+
         static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -43,15 +43,7 @@ namespace ElveMexCloud
             using (Cloud cloud = made)
             {
                 cloud.Start();
-                var settings = new Dictionary<string, object>
-                {
-                    { "ServerUrl", cloud.ServerUrl },
-                    { "AWSHost", "127.0.0.1" },
-                    { "AWSPort", cloud.MqttPort },
-                    { "ClientCertificate", cloud.ClientCertificatePfxBase64 },
-                    { "ClientCertificatePassword", cloud.ClientCertificatePassword }
-                };
-                File.WriteAllText(settingsOut, JsonConvert.SerializeObject(settings, Formatting.Indented));
+                File.WriteAllText(settingsOut, JsonConvert.SerializeObject(cloud.AppSettings(), Formatting.Indented));
 
                 Console.WriteLine("ElveMexCloud stand-in");
                 Console.WriteLine("  HTTP  " + cloud.ServerUrl);

@@ -84,3 +84,42 @@ namespace ElveMex.Tests
         }
     }
 }
+
+namespace ElveMex.Tests
+{
+    /// <summary>
+    /// The cloud stand-in started in-process with a seed, and the app started pointing at it.
+    /// </summary>
+    public sealed class CloudApp : IDisposable
+    {
+        public CloudApp(params string[] seed)
+        {
+            Cloud = new ElveMexCloud.Cloud(seed);
+            Cloud.Start();
+            Phone = new AppSession(Cloud.AppSettings());
+        }
+
+        public ElveMexCloud.Cloud Cloud { get; }
+
+        public AppSession Phone { get; }
+
+        /// <summary>
+        /// Signs in from the Login page as a user would, and waits until the page that follows is on top.
+        /// </summary>
+        public void SignIn(string email, string password)
+        {
+            Phone.Do("type username " + email);
+            Phone.Do("type password " + password);
+            var login = Host.TopPage;
+            Phone.Do("tap SignInBtn");
+            Host.WaitUntil(() => Host.TopPage != login || Host.Dialogs.Count > 0);
+            Host.Settle();
+        }
+
+        public void Dispose()
+        {
+            Phone.Dispose();
+            Cloud.Dispose();
+        }
+    }
+}

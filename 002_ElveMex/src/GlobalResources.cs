@@ -43,7 +43,8 @@ namespace ElveMex.Global
             get => LocalizationResourceManager.Current.CurrentCulture;
             set
             {
-                if (value == null || value.TwoLetterISOLanguageName.Equals(LocalizationResourceManager.Current.CurrentCulture?.TwoLetterISOLanguageName))
+                // Raised even for the language already in use, so that a new page's picker shows it.
+                if (value == null)
                     return;
                 Settings.Language = value.TwoLetterISOLanguageName;
                 LocalizationResourceManager.Current.CurrentCulture = value;
@@ -85,7 +86,7 @@ namespace ElveMex.Global
 
         public string MeasureUnitValue => MeasureUnit == ElveMex.MeasureUnit.Fahrenheit ? "F" : "C";
 
-        double _tComfort = Settings.TComfort;
+        double _tComfort = Settings.MeasureUnit.Equals("F") ? Settings.TComfort.FromCelsiusToFahrenheit() : Settings.TComfort;
         /// <summary>
         /// Comfort temperature in the unit shown.
         /// </summary>
@@ -167,14 +168,15 @@ namespace ElveMex.Global
         }
 
         /// <summary>
-        /// Takes a comfort temperature in the unit shown and saves it on the server in Celsius.
+        /// Takes a comfort temperature in the unit shown and saves it on the server in Celsius. It
+        /// returns once the server has answered, and throws when the value was not saved.
         /// </summary>
-        public async Task UpdateRemoteTComfort(HttpClient client, int tcomfort)
+        public void UpdateRemoteTComfort(HttpClient client, int tcomfort)
         {
             TComfort = tcomfort;
             int celsius = (int)Utils.ForceCelsiusValue(tcomfort);
-            var response = await client.PostAsync(Settings.SetTComfortUrl, TComfortForm(celsius.ToString()));
-            string result = await response.Content.ReadAsStringAsync();
+            var response = client.PostAsync(Settings.SetTComfortUrl, TComfortForm(celsius.ToString())).GetAwaiter().GetResult();
+            string result = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
             if (!response.IsSuccessStatusCode || result.StartsWith("KO"))
                 throw new Exception(result.Length > 3 ? result.Substring(3) : Resx.AppResources.timeoutWifi);
             Settings.TComfort = celsius;

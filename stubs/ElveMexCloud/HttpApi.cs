@@ -127,6 +127,7 @@ namespace ElveMexCloud
             {
                 return "KO Wrong email or password";
             }
+            user.Lang = f["lang"];
             if (HeaterPaths.Contains(path))
             {
                 if (!Heaters.TryGetValue(f["seriale"] ?? "", out Heater heater) || !heater.IsLinked(user.Email))

@@ -21,6 +21,11 @@ namespace ElveMexCloud
         /// The consent boxes ticked at sign-up (c1, c2, c3).
         /// </summary>
         public bool[] Consents { get; set; } = new bool[3];
+
+        /// <summary>
+        /// The language of the user's last request (its lang field).
+        /// </summary>
+        public string Lang { get; set; }
     }
 
     public class Notification

@@ -12,6 +12,8 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Plugin.DeviceOrientation;
+using Plugin.DeviceOrientation.Abstractions;
 using Plugin.FirebasePushNotification;
 using Xamarin.Essentials;
 using Xamarin.Forms.Internals;
@@ -103,9 +105,13 @@ namespace Xamarin.Forms.Platform.Android
                 created.MainPage.SendAppearing();
                 return created;
             });
-            if (CrossFirebasePushNotification.Current.Token == null)
+            // The token belongs to the install: a data folder without one gets a new token.
+            var tokenFile = Path.Combine(DataFolder, "push-token");
+            if (!File.Exists(tokenFile))
             {
-                CrossFirebasePushNotification.Current.RefreshToken(Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(DataFolder);
+                File.WriteAllText(tokenFile, Guid.NewGuid().ToString("N"));
+                CrossFirebasePushNotification.Current.RefreshToken(File.ReadAllText(tokenFile));
             }
             return app;
         }
@@ -248,7 +254,13 @@ namespace Xamarin.Forms.Platform.Android
 
         static void Layout(Page page)
         {
-            page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+            var size = Device.Info.ScaledScreenSize;
+            // The phone turns when the app locks it in landscape.
+            if (CrossDeviceOrientation.Current.LockedOrientation == DeviceOrientations.Landscape)
+            {
+                size = new Size(size.Height, size.Width);
+            }
+            page.Layout(new Rectangle(Point.Zero, size));
         }
 
         static void OnPushed(object sender, NavigationEventArgs e)
@@ -280,6 +292,8 @@ namespace Xamarin.Forms.Platform.Android
         {
             Layout(page);
             page.SendAppearing();
+            // Appearing may have turned the phone.
+            Layout(page);
         }
     }
 }

@@ -235,6 +235,11 @@ namespace Xamarin.Forms.Platform.Android
             {
                 matches = controls.Where(c => c.Text != null && c.Text.IndexOf(nameOrText.Trim(), StringComparison.OrdinalIgnoreCase) >= 0).OrderBy(c => !c.Tappable).ToList();
             }
+            if (matches.Count == 0)
+            {
+                // A control with no name is found by its kind, as printed (Entry#2).
+                matches = controls.Where(c => c.Name == null && Same(c.Element.GetType().Name, nameOrText)).ToList();
+            }
             return matches.Skip(index - 1).FirstOrDefault();
         }
 

@@ -141,25 +141,9 @@ namespace ElveMex
                 {
                     await mqttClient.ConnectAsync(options);
                 }
-                // Subscribing to STATUS before publishing the request keeps the reply from being
-                // missed.
-                MqttTopicFilter topicFilter = new MqttTopicFilterBuilder()
-                                .WithTopic("P/" + Termostato.Seriale + "/STATUS")
-                                .Build();
-                await mqttClient.SubscribeAsync(topicFilter);
-
-                if (!init)
-                {
-                    var applicationMessage = new MqttApplicationMessageBuilder()
-                        .WithTopic("P/" + Termostato.Seriale + "/CMD/GET_STATUS")
-                        .Build();
-
-                    await mqttClient.PublishAsync(applicationMessage);
-                }
-                
                 // During initial setup, GET_STATUS is not published and the wait uses
                 // TimeAfterWifiSetup instead of CommandTimeout. Both are in seconds, so 10 becomes
-                // a 10000 ms timer.
+                // a 10000 ms timer. It starts before the request, so that a quick reply stops it.
                 int timeout = init ? Settings.TimeAfterWifiSetup : Settings.CommandTimeout;
                 timer = new System.Timers.Timer(timeout * 1000);
                 // One-shot, so the no-response handler fires at most once per timer.
@@ -193,6 +177,22 @@ namespace ElveMex
                     });
                 };
                 timer.Start();
+                // Subscribing to STATUS before publishing the request keeps the reply from being
+                // missed.
+                MqttTopicFilter topicFilter = new MqttTopicFilterBuilder()
+                                .WithTopic("P/" + Termostato.Seriale + "/STATUS")
+                                .Build();
+                await mqttClient.SubscribeAsync(topicFilter);
+
+                if (!init)
+                {
+                    var applicationMessage = new MqttApplicationMessageBuilder()
+                        .WithTopic("P/" + Termostato.Seriale + "/CMD/GET_STATUS")
+                        .Build();
+
+                    await mqttClient.PublishAsync(applicationMessage);
+                }
+                
             }
             catch (Exception e)
             {
@@ -404,18 +404,7 @@ namespace ElveMex
             {
                 await mqttClient.ConnectAsync(options);
             }
-            MqttTopicFilter topicFilter = new MqttTopicFilterBuilder()
-                           .WithTopic("P/" + this.Termostato.Seriale + "/PRG")
-                           .Build();
-            await mqttClient.SubscribeAsync(topicFilter);
-
-            var applicationMessage = new MqttApplicationMessageBuilder()
-                .WithTopic("P/" + this.Termostato.Seriale + "/CMD/GET_PRG")
-                .Build();
-
-            await mqttClient.PublishAsync(applicationMessage);
-
-            
+            // Started before the request, so that a quick reply stops it.
             int timeout = Settings.CommandTimeout;
             timer = new System.Timers.Timer(timeout * 1000);
             timer.AutoReset = false;
@@ -428,6 +417,18 @@ namespace ElveMex
                 });
             };
             timer.Start();
+            MqttTopicFilter topicFilter = new MqttTopicFilterBuilder()
+                           .WithTopic("P/" + this.Termostato.Seriale + "/PRG")
+                           .Build();
+            await mqttClient.SubscribeAsync(topicFilter);
+
+            var applicationMessage = new MqttApplicationMessageBuilder()
+                .WithTopic("P/" + this.Termostato.Seriale + "/CMD/GET_PRG")
+                .Build();
+
+            await mqttClient.PublishAsync(applicationMessage);
+
+            
         }
 
         async Task OpenSettings(bool isTComfortVisible = true)

@@ -37,7 +37,7 @@ namespace ElveMex
                 Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 3]);
             }
 
-            if (Navigation.NavigationStack[Navigation.NavigationStack.Count - 2] is AggiungiTermostato)
+            if (Navigation.NavigationStack.Count > 1 && Navigation.NavigationStack[Navigation.NavigationStack.Count - 2] is AggiungiTermostato)
             {
                 Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
             }
@@ -51,6 +51,8 @@ namespace ElveMex
             if (seriale.Equals(Termostato.Seriale))
             {
                 timer.Stop();
+                init = false;
+                UserDialogs.Instance.HideLoading();
             }
 
             if (eventArgs.ApplicationMessage.Topic.EndsWith("STATUS"))
@@ -73,6 +75,11 @@ namespace ElveMex
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         UpdateToast();
+                        slider.IsSampling = true;
+                        if (!IsDragging && !IsConfirming)
+                        {
+                            slider.DesiredTemperature = Math.Min(Math.Max(StatusInfo.T_SetPoint, StatusInfo.T_set_min), StatusInfo.T_set_max);
+                        }
 
                         if ((StatusInfo.Cmd & (int)Status.CmdMask.WHCmdProgBypass) != 0)
                         {

@@ -17,7 +17,7 @@ namespace ElveMex.Components.Custom
 
         public bool IsToastVisible()
         {
-            return ToastMessage.IsVisible;
+            return ToastContent.IsVisible;
         }
 
         public void HideToast()

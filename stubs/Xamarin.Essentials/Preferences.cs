@@ -18,7 +18,7 @@ namespace Xamarin.Essentials
         {
             get => filePath
                 ?? Environment.GetEnvironmentVariable("ELVEMEX_PREFERENCES")
-                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ElveMex", "preferences.json");
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ElveMex", "preferences.json");
             set => filePath = value;
         }
 

@@ -33,7 +33,7 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         public static string DataFolder
         {
-            get => dataFolder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppInfo.Name);
+            get => dataFolder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), AppInfo.Name);
             set => dataFolder = value;
         }
 

@@ -362,7 +362,12 @@ namespace Xamarin.Forms.Platform.Android
                     value = "(busy)";
                     break;
                 case SKCanvasView canvas:
-                    value = $"{canvas.Width:0}x{canvas.Height:0}";
+                    // What the canvas draws can't be read here: the app's own view's plain values are shown instead.
+                    value = $"{canvas.Width:0}x{canvas.Height:0}" + string.Concat(canvas.GetType().GetFields(BindingFlags.Public | BindingFlags.Static)
+                        .Where(f => f.FieldType == typeof(BindableProperty) && f.DeclaringType.Assembly != typeof(SKCanvasView).Assembly)
+                        .Select(f => (BindableProperty)f.GetValue(null))
+                        .Where(p => p.ReturnType.IsPrimitive || p.ReturnType == typeof(string))
+                        .Select(p => $" {p.PropertyName}={Convert.ToString(canvas.GetValue(p), CultureInfo.InvariantCulture)}"));
                     break;
                 case ZXingScannerView scanner:
                     value = scanner.IsScanning ? "(camera scanning)" : "(camera)";

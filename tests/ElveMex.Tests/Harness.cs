@@ -96,7 +96,16 @@ namespace ElveMex.Tests
         {
             Cloud = new ElveMexCloud.Cloud(seed);
             Cloud.Start();
-            Phone = new AppSession(Cloud.AppSettings());
+            try
+            {
+                Phone = new AppSession(Cloud.AppSettings());
+            }
+            catch
+            {
+                // The cloud's CA leaves the trusted roots even when the app does not start.
+                Cloud.Dispose();
+                throw;
+            }
         }
 
         public ElveMexCloud.Cloud Cloud { get; }

@@ -21,15 +21,6 @@ namespace ElveMex.Tests
         };
 
         /// <summary>
-        /// Taps a control once it takes taps again (buttons are kept disabled a second after a tap).
-        /// </summary>
-        static void Tap(AppSession phone, string name)
-        {
-            Assert.True(Host.WaitUntil(() => Host.Find<VisualElement>(name)?.IsEnabled == true));
-            phone.Do("tap " + name);
-        }
-
-        /// <summary>
         /// The message of the alert that opens, which the user then closes or answers.
         /// </summary>
         static string Alert(AppSession phone, string answer = null)
@@ -49,12 +40,6 @@ namespace ElveMex.Tests
             session.SignIn(email, password);
         }
 
-        static GestioneTermostato HeaterPage()
-        {
-            Assert.True(Host.WaitUntil(() => Host.TopPage is GestioneTermostato page && page.StatusInfo != null && UserDialogs.LoadingMessage == null, 15000));
-            return (GestioneTermostato)Host.TopPage;
-        }
-
         static bool Lit(string name)
         {
             return Host.Invoke(() => Host.Find<OnOffButton>(name).ON);
@@ -69,7 +54,7 @@ namespace ElveMex.Tests
                 {
                     var phone = session.Phone;
                     SignIn(session, "anna@example.com", "pw1");
-                    var page = HeaterPage();
+                    var page = CloudApp.HeaterPage();
                     Assert.Equal("SN7", Host.Invoke(() => page.Termostato.Seriale));
                     Assert.Contains("FlexPicker termostatiPicker \"Casa\"", phone.Do("show"));
                     Assert.Equal(new[] { "SN7-" + Settings.Language }, CrossFirebasePushNotification.Current.SubscribedTopics);
@@ -102,7 +87,7 @@ namespace ElveMex.Tests
                 {
                     var phone = session.Phone;
                     phone.Do("type username anna@example.com");
-                    Tap(phone, "SignInBtn");
+                    phone.Tap("SignInBtn");
                     Assert.Equal(AppResources.loginCS_noCred, Alert(phone));
                     SignIn(session, "anna@example.com", "wrong");
                     Assert.Equal("Wrong email or password", Alert(phone));
@@ -110,14 +95,14 @@ namespace ElveMex.Tests
                     Assert.Equal("", Settings.Username);
 
                     Connectivity.NetworkAccess = NetworkAccess.None;
-                    Tap(phone, "SignInBtn");
+                    phone.Tap("SignInBtn");
                     Assert.Equal(AppResources.internet_msg, Alert(phone));
                     Connectivity.NetworkAccess = NetworkAccess.Internet;
 
                     // With notifications off no topic is subscribed.
                     Settings.NotificationEnabled = false;
                     SignIn(session, "anna@example.com", "pw1");
-                    HeaterPage();
+                    CloudApp.HeaterPage();
                     Assert.Empty(CrossFirebasePushNotification.Current.SubscribedTopics);
                 }
             }
@@ -227,17 +212,17 @@ namespace ElveMex.Tests
                 phone.Do("type password bad");
                 phone.Do("type nuovaPassword new3");
                 phone.Do("type confermaPassword new3");
-                Tap(phone, "ChangePasswordBtn");
+                phone.Tap("ChangePasswordBtn");
                 Assert.Equal("Wrong email or password", Alert(phone));
 
                 phone.Do("type password pw3");
                 phone.Do("type confermaPassword other");
-                Tap(phone, "ChangePasswordBtn");
+                phone.Tap("ChangePasswordBtn");
                 Assert.Equal(AppResources.loginCS_diffPwd, Alert(phone));
                 Assert.Equal("pw3", session.Cloud.Users["must@example.com"].Password);
 
                 phone.Do("type confermaPassword new3");
-                Tap(phone, "ChangePasswordBtn");
+                phone.Tap("ChangePasswordBtn");
                 Assert.Equal(AppResources.loginCS_changeOK, Alert(phone));
                 Assert.True(Host.WaitUntil(() => Host.TopPage is Login));
                 Assert.Equal("new3", Settings.Password);
@@ -262,13 +247,13 @@ namespace ElveMex.Tests
                     Assert.Equal("demo", Host.Invoke(() => page.Termostato.Seriale));
                     Assert.True(Lit("OnOffBtn") && Lit("ManualBtn"));
 
-                    Tap(phone, "OnOffBtn");
+                    phone.Tap("OnOffBtn");
                     Assert.Equal(AppResources.turnoff_confirm, Alert(phone, AppResources.yes_msg));
                     Assert.False(Lit("OnOffBtn") || Lit("ManualBtn"));
-                    Tap(phone, "OnOffBtn");
+                    phone.Tap("OnOffBtn");
                     Assert.Equal(AppResources.turnon_confirm, Alert(phone, AppResources.yes_msg));
                     Assert.True(Lit("OnOffBtn") && Lit("ManualBtn"));
-                    Tap(phone, "EcoBtn");
+                    phone.Tap("EcoBtn");
                     Alert(phone, AppResources.yes_msg);
                     Assert.True(Lit("EcoBtn") && !Lit("ManualBtn"));
 
@@ -281,7 +266,7 @@ namespace ElveMex.Tests
                     phone.Restart();
                     phone.Do("tap demomode");
                     Assert.True(Lit("OnOffBtn") && Lit("EcoBtn"));
-                    Tap(phone, "ManualBtn");
+                    phone.Tap("ManualBtn");
                     Alert(phone, AppResources.yes_msg);
                     Assert.True(Lit("ManualBtn") && !Lit("EcoBtn"));
                     Assert.Empty(Host.Errors);
@@ -302,17 +287,17 @@ namespace ElveMex.Tests
                 {
                     var phone = session.Phone;
                     SignIn(session, "anna@example.com", "pw1");
-                    HeaterPage();
+                    CloudApp.HeaterPage();
                     phone.Do("tap MenuButton");
                     phone.Do("tap ImpostazioniBtn");
                     Assert.True(Host.WaitUntil(() => Host.TopPage is SettingsPage));
                     Host.Settle();
 
-                    Tap(phone, "cestino.png");
+                    phone.Tap("cestino.png");
                     Assert.Equal(AppResources.confirm_remove_account, Alert(phone, AppResources.no_msg));
                     Assert.True(session.Cloud.Users.ContainsKey("anna@example.com"));
 
-                    Tap(phone, "cestino.png");
+                    phone.Tap("cestino.png");
                     Alert(phone, AppResources.yes_msg);
                     Assert.Equal(AppResources.remove_account_response, Alert(phone));
                     Assert.True(Host.WaitUntil(() => Host.TopPage is Login));

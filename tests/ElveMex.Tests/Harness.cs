@@ -7,6 +7,7 @@ using ElveMex.Droid;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Xunit;
 
 namespace ElveMex.Tests
 {
@@ -61,6 +62,16 @@ namespace ElveMex.Tests
             var before = Output.GetStringBuilder().Length;
             Screen.Execute(command);
             return Output.ToString().Substring(before);
+        }
+
+        /// <summary>
+        /// Taps a control once it takes taps again (a tap keeps a button disabled for a second), and
+        /// returns what the screen printed.
+        /// </summary>
+        public string Tap(string name)
+        {
+            Assert.True(Host.WaitUntil(() => Host.Find<VisualElement>(name)?.IsEnabled == true));
+            return Do("tap " + name);
         }
 
         /// <summary>
@@ -123,6 +134,15 @@ namespace ElveMex.Tests
             Phone.Do("tap SignInBtn");
             Host.WaitUntil(() => Host.TopPage != login || Host.Dialogs.Count > 0);
             Host.Settle();
+        }
+
+        /// <summary>
+        /// The heater page on top, once it shows its first status and the loading message is gone.
+        /// </summary>
+        public static GestioneTermostato HeaterPage(int timeoutMilliseconds = 15000)
+        {
+            Assert.True(Host.WaitUntil(() => Host.TopPage is GestioneTermostato page && page.StatusInfo != null && UserDialogs.LoadingMessage == null, timeoutMilliseconds));
+            return (GestioneTermostato)Host.TopPage;
         }
 
         public void Dispose()

@@ -22,12 +22,6 @@ namespace ElveMex.Tests
         // anna has no heater; bruno has one; the demo user has SN1 "Bagno" and SN2 "Cucina".
         static readonly string[] Seed = { "demo", "user=anna@example.com:pw1", "user=bruno@example.com:pw2", "heater=BR1:Garage:bruno@example.com" };
 
-        static string Tap(AppSession phone, string name)
-        {
-            Assert.True(Host.WaitUntil(() => Host.Find<VisualElement>(name)?.IsEnabled == true));
-            return phone.Do("tap " + name);
-        }
-
         /// <summary>
         /// The alert that opens, as "title: message", which the user then closes.
         /// </summary>
@@ -49,16 +43,10 @@ namespace ElveMex.Tests
             return screen.Split('\n').Where(l => l.Trim().StartsWith("row ")).Select(l => l.Substring(l.IndexOf('"')).Trim().Trim('"')).ToArray();
         }
 
-        static GestioneTermostato HeaterPage()
-        {
-            Assert.True(Host.WaitUntil(() => Host.TopPage is GestioneTermostato page && page.StatusInfo != null && UserDialogs.LoadingMessage == null, 20000));
-            return (GestioneTermostato)Host.TopPage;
-        }
-
         static string OpenList(CloudApp session, string email, string password)
         {
             session.SignIn(email, password);
-            HeaterPage();
+            CloudApp.HeaterPage(20000);
             session.Phone.Do("tap MenuButton");
             var screen = session.Phone.Do("tap ListaTermostatiBtn");
             Assert.IsType<ListaTermostati>(Host.TopPage);
@@ -126,16 +114,16 @@ namespace ElveMex.Tests
                     var phone = session.Phone;
                     session.SignIn("anna@example.com", "pw1");
                     Assert.IsType<AggiungiImportaTermostato>(Host.TopPage);
-                    Assert.Contains("Picker networks () items: HomeNetwork | Office", Tap(phone, "new_device.png"));
+                    Assert.Contains("Picker networks () items: HomeNetwork | Office", phone.Tap("new_device.png"));
 
                     Assert.Equal(new[] { "America/Argentina/Buenos_Aires" }, Rows(phone.Do("type search bUEnos")));
                     Assert.Contains("Label paese \"America/Argentina/Buenos_Aires\"", phone.Do("tap Buenos_Aires"));
                     phone.Do("select networks Office");
                     phone.Do("type pwd secret");
                     phone.Do("type etichetta Casa");
-                    Tap(phone, AppResources.aggiungiTermostato_connTherm);
+                    phone.Tap(AppResources.aggiungiTermostato_connTherm);
 
-                    var page = HeaterPage();
+                    var page = CloudApp.HeaterPage(20000);
                     var heater = PhoneBluetooth.Heater;
                     Assert.Equal(new[] { "Office", "secret", "Argentina/Buenos_Aires" }, new[] { heater.Ssid, heater.Password, heater.Country });
                     Assert.True(heater.Saved);
@@ -166,7 +154,7 @@ namespace ElveMex.Tests
                 {
                     var phone = session.Phone;
                     session.SignIn("anna@example.com", "pw1");
-                    Tap(phone, "new_device.png");
+                    phone.Tap("new_device.png");
 
                     Assert.Empty(Rows(phone.Do("type search r")));
                     var found = Rows(phone.Do("type search et"));
@@ -177,27 +165,27 @@ namespace ElveMex.Tests
                     Assert.Empty(Host.Invoke(() => phone.Find<Label>("paese").Text ?? ""));
 
                     var connect = AppResources.aggiungiTermostato_connTherm;
-                    Tap(phone, connect);
+                    phone.Tap(connect);
                     Assert.Equal(Error(AppResources.aggiungiTermostato_ssid_msg), Alert(phone));
                     phone.Do("select networks 0");
-                    Tap(phone, connect);
+                    phone.Tap(connect);
                     Assert.Equal(Error(AppResources.aggiungiTermostato_pwd_msg), Alert(phone));
                     phone.Do("type pwd secret");
-                    Tap(phone, connect);
+                    phone.Tap(connect);
                     Assert.Equal(Error(AppResources.aggiungiTermostato_etichetta_msg), Alert(phone));
                     phone.Do("type etichetta Casa");
-                    Tap(phone, connect);
+                    phone.Tap(connect);
                     Assert.Equal(Error(AppResources.aggiungiTermostato_country_msg), Alert(phone));
                     phone.Do("type search rome");
                     phone.Do("tap Europe/Rome");
 
                     PhoneBluetooth.IsOn = false;
-                    Tap(phone, connect);
+                    phone.Tap(connect);
                     Assert.Equal(Error(AppResources.ble_msg), Alert(phone));
 
                     PhoneBluetooth.IsOn = true;
                     PhoneBluetooth.HeaterInRange = false;
-                    Tap(phone, connect);
+                    phone.Tap(connect);
                     Assert.Equal(AppResources.aggiungiTermostato_scansioneTerminata + ": " + string.Format(AppResources.aggiungiTermostato_scansioneTerminata_msg, 3), Alert(phone));
                     Assert.Null(UserDialogs.LoadingMessage);
                     Assert.IsType<AggiungiTermostato>(Host.TopPage);
@@ -220,7 +208,7 @@ namespace ElveMex.Tests
             {
                 var phone = session.Phone;
                 session.SignIn("anna@example.com", "pw1");
-                Tap(phone, "import_device.png");
+                phone.Tap("import_device.png");
                 Assert.IsType<QRCodeScannerPage>(Host.TopPage);
 
                 var code = ElveMexCloud.Cloud.ShareCode(session.Cloud.Users["bruno@example.com"], session.Cloud.Heaters["BR1"]);
@@ -229,7 +217,7 @@ namespace ElveMex.Tests
                 Assert.True(Host.Invoke(() => Host.Find<ZXingScannerView>("zxing").IsAnalyzing));
 
                 phone.Do("scan " + QrImage(phone, code));
-                HeaterPage();
+                CloudApp.HeaterPage(20000);
                 Assert.Contains("FlexPicker termostatiPicker \"Garage\" items: Garage", phone.Do("show"));
                 Assert.True(session.Cloud.Heaters["BR1"].IsLinked("anna@example.com"));
             }
@@ -247,14 +235,14 @@ namespace ElveMex.Tests
                 Assert.Equal(new[] { "Salone", "Cucina" }, Rows(phone.Do("answer Salone")));
                 Assert.Equal("Salone", session.Cloud.Heaters["SN1"].Name);
 
-                Tap(phone, "condividi.png#2");
+                phone.Tap("condividi.png#2");
                 var view = Host.Invoke(() => Descendant<ZXingBarcodeImageView>(Host.TopPage));
                 Assert.IsType<Condividi>(Host.TopPage);
                 var demo = session.Cloud.Users["demo@elvemex.example"];
                 Assert.Equal(ElveMexCloud.Cloud.ShareCode(demo, session.Cloud.Heaters["SN2"]), Decode(view.Bitmap, true));
                 phone.Do("back");
 
-                Tap(phone, "cestino.png#2");
+                phone.Tap("cestino.png#2");
                 Assert.Equal(new[] { "Salone" }, Rows(phone.Do("answer " + AppResources.yes_msg)));
                 Assert.False(session.Cloud.Heaters["SN2"].IsLinked(demo.Email));
                 Assert.Contains("FlexPicker termostatiPicker \"Salone\" items: Salone", phone.Do("back"));
@@ -282,10 +270,10 @@ namespace ElveMex.Tests
                 Assert.Equal("Garage", session.Cloud.Heaters["BR1"].Name);
 
                 // Removing is asked first; the last heater leaves the list page right above the first.
-                Tap(phone, "cestino.png");
+                phone.Tap("cestino.png");
                 phone.Do("answer " + AppResources.no_msg);
                 Assert.True(session.Cloud.Heaters["BR1"].IsLinked("bruno@example.com"));
-                Tap(phone, "cestino.png");
+                phone.Tap("cestino.png");
                 Assert.Empty(Rows(phone.Do("answer " + AppResources.yes_msg)));
                 Assert.Null(session.Cloud.Heaters["BR1"].Owner);
                 Assert.Equal(new[] { "Login", "ListaTermostati" }, Host.Invoke(() => Host.TopPage.Navigation.NavigationStack.Select(p => p.GetType().Name).ToArray()));

@@ -23,7 +23,7 @@ namespace ElveMex.Tests
             var session = new CloudApp(all.Concat(seed).ToArray());
             settings?.Invoke();
             session.SignIn("anna@example.com", "pw1");
-            Assert.True(Host.WaitUntil(() => Host.TopPage is GestioneTermostato page && page.StatusInfo != null && Acr.UserDialogs.UserDialogs.LoadingMessage == null, 15000));
+            CloudApp.HeaterPage();
             Host.Settle();
             return session;
         }
@@ -31,15 +31,6 @@ namespace ElveMex.Tests
         internal static ElveMexCloud.HeaterStatus Heater(CloudApp session)
         {
             return session.Cloud.Heaters["SN1"].Status;
-        }
-
-        /// <summary>
-        /// Taps a control once it is enabled again (a tap disables it for a second).
-        /// </summary>
-        internal static string Tap(CloudApp session, string name)
-        {
-            Assert.True(Host.WaitUntil(() => Host.Find<VisualElement>(name).IsEnabled));
-            return session.Phone.Do("tap " + name);
         }
 
         static bool Lit(string name)
@@ -97,20 +88,20 @@ namespace ElveMex.Tests
         {
             using (var session = SignedIn(null, "status=SN1:Cmd:17"))
             {
-                Assert.Contains(AppResources.turnoff_confirm, Tap(session, "OnOffBtn"));
+                Assert.Contains(AppResources.turnoff_confirm, session.Phone.Tap("OnOffBtn"));
                 session.Phone.Do("answer " + AppResources.no_msg);
                 Host.Settle();
                 Assert.Equal(17, Heater(session).Cmd);
                 Assert.True(Lit("OnOffBtn"));
 
-                Tap(session, "OnOffBtn");
+                session.Phone.Tap("OnOffBtn");
                 session.Phone.Do("answer " + AppResources.yes_msg);
                 Assert.True(Host.WaitUntil(() => Heater(session).Cmd == 16));
                 var screen = session.Phone.Do("show");
                 Assert.Contains("OnOffBtn \"onoff_off.png\"", screen);
                 Assert.Contains("ProgramBtn \"program_off.png\" [tap] (disabled)", screen);
 
-                Tap(session, "OnOffBtn");
+                session.Phone.Tap("OnOffBtn");
                 session.Phone.Do("answer " + AppResources.yes_msg);
                 Assert.True(Host.WaitUntil(() => Heater(session).Cmd == 17));
                 Assert.Contains("OnOffBtn \"onoff_on.png\"", session.Phone.Do("show"));
@@ -122,7 +113,7 @@ namespace ElveMex.Tests
         {
             using (var session = SignedIn(null, "status=SN1:Cmd:3", "status=SN1:T_SetPoint:80"))
             {
-                Tap(session, "ManualBtn");
+                session.Phone.Tap("ManualBtn");
                 session.Phone.Do("answer " + AppResources.yes_msg);
                 Assert.True(Host.WaitUntil(() => Heater(session).Cmd == 9 && Heater(session).T_SetPoint == 70));
                 Assert.True(Lit("ManualBtn"));
@@ -147,14 +138,14 @@ namespace ElveMex.Tests
         {
             using (var session = SignedIn(null))
             {
-                Tap(session, "EcoBtn");
+                session.Phone.Tap("EcoBtn");
                 session.Phone.Do("answer " + AppResources.yes_msg);
                 Assert.True(Host.WaitUntil(() => Heater(session).Cmd == 3));
                 Assert.True(Lit("EcoBtn"));
 
                 // Declined: eco is lit again and the heater keeps it.
                 var day = DateTime.Today.AddDays(3);
-                Tap(session, "HolidayBtn");
+                session.Phone.Tap("HolidayBtn");
                 Assert.True(Lit("HolidayBtn"));
                 session.Phone.Do("select HolidayPicker " + day.ToString("yyyy-MM-dd"));
                 session.Phone.Do("answer " + AppResources.no_msg);
@@ -162,7 +153,7 @@ namespace ElveMex.Tests
                 Assert.False(Lit("HolidayBtn"));
                 Assert.Equal(3, Heater(session).Cmd);
 
-                Tap(session, "HolidayBtn");
+                session.Phone.Tap("HolidayBtn");
                 session.Phone.Do("select HolidayPicker " + day.ToString("yyyy-MM-dd"));
                 session.Phone.Do("answer " + AppResources.yes_msg);
                 Assert.True(Host.WaitUntil(() => Heater(session).Cmd == 65));

@@ -20,7 +20,7 @@ namespace ElveMex.Tests
             var session = new CloudApp(seed);
             Settings.CommandTimeout = 2;
             session.SignIn(email, password);
-            Assert.True(Host.WaitUntil(() => Host.TopPage is GestioneTermostato page && page.StatusInfo != null && UserDialogs.LoadingMessage == null, 15000));
+            CloudApp.HeaterPage();
             Host.Settle();
             return session;
         }

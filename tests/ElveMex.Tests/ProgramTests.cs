@@ -24,7 +24,7 @@ namespace ElveMex.Tests
         /// </summary>
         static void OpenProgram(CloudApp session)
         {
-            HeaterPageTests.Tap(session, "ProgramBtn");
+            session.Phone.Tap("ProgramBtn");
             session.Phone.Do("answer " + AppResources.yes_msg);
             Assert.True(Host.WaitUntil(() => Host.TopPage is SummaryProgPage));
             Host.Settle();
@@ -98,7 +98,7 @@ namespace ElveMex.Tests
                 session.Phone.Do("tap " + AppResources.back_msg);
                 Assert.True(Host.WaitUntil(() => Host.TopPage is SummaryProgPage));
 
-                HeaterPageTests.Tap(session, AppResources.save_msg);
+                session.Phone.Tap(AppResources.save_msg);
                 session.Phone.Do("answer " + AppResources.yes_msg);
                 Assert.True(Host.WaitUntil(() => Host.TopPage is GestioneTermostato && HeaterPageTests.Heater(session).Cmd == 17));
                 string edited = Day(3, 6, 7, 19, 20, 21), unchanged = Day(6, 7, 18, 19, 20, 21);
@@ -142,7 +142,7 @@ namespace ElveMex.Tests
 
                 // Declined with a fresh program, from eco: only the mode is sent, the program stays, and
                 // the dial can be turned again.
-                HeaterPageTests.Tap(session, "EcoBtn");
+                session.Phone.Tap("EcoBtn");
                 session.Phone.Do("answer " + AppResources.yes_msg);
                 Assert.True(Host.WaitUntil(() => HeaterPageTests.Heater(session).Cmd == 3));
                 Assert.False(session.Phone.Find<CircularSlider>("slider").IsEnabled);
@@ -151,7 +151,7 @@ namespace ElveMex.Tests
                 {
                     Array.Fill(session.Cloud.Heaters["SN1"].DayPrg, Day(1));
                 }
-                HeaterPageTests.Tap(session, "ProgramBtn");
+                session.Phone.Tap("ProgramBtn");
                 session.Phone.Do("answer " + AppResources.no_msg);
                 Assert.True(Host.WaitUntil(() => HeaterPageTests.Heater(session).Cmd == 17));
                 Assert.Equal(Day(1), session.Cloud.Heaters["SN1"].DayPrg[0]);

@@ -23,7 +23,7 @@ namespace ElveMex.Tests
         {
             var session = new CloudApp(seed);
             session.SignIn(email, "pw1");
-            Assert.True(Host.WaitUntil(() => Host.TopPage is GestioneTermostato page && page.StatusInfo != null && UserDialogs.LoadingMessage == null, 15000));
+            CloudApp.HeaterPage();
             Host.Settle();
             return session;
         }

@@ -511,6 +511,7 @@ namespace ElveMex
             }
             else
             {
+                setupProgOnProg = !openProgAnswer;
                 await GetProg();
             }
         }

@@ -222,6 +222,11 @@ namespace ElveMex
                         else
                         {
                             slider.DesiredTemperature = temp;
+                            if (setupProgOnProg)
+                            {
+                                setupProgOnProg = false;
+                                await SetupProg();
+                            }
                             StartRefreshTimer();
                         }
                     });

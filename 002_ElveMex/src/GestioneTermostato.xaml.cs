@@ -54,6 +54,7 @@ namespace ElveMex
         bool openProgAnswer;
         bool progRequested;
         bool openSettingsOnProg;
+        bool setupProgOnProg;
         OnOffButton prevButton;
         double prevTemp;
 
@@ -217,6 +218,7 @@ namespace ElveMex
 
                 Termostati = toks;
                 Termostato = toks[0];
+                slider.IsSampling = true;
                 if (!Application.Current.Properties.ContainsKey(Termostato.Seriale + "_status"))
                 {
                     StatusInfo = new Status

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using Plugin.FirebasePushNotification;
 using Rollbar;
 using Xamarin.CommunityToolkit.Helpers;
 
@@ -64,6 +65,7 @@ namespace ElveMex.Global
             {
                 Settings.HoursFormat = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(timeRangeVisible));
             }
         }
 
@@ -105,6 +107,7 @@ namespace ElveMex.Global
 
         /// <summary>
         /// 0 when notifications are on, 1 when off: the index of yes and no in the settings page.
+        /// Off drops the push topics at once; on is applied by the next sign-in.
         /// </summary>
         public int NotificationEnabled
         {
@@ -112,6 +115,8 @@ namespace ElveMex.Global
             set
             {
                 Settings.NotificationEnabled = value == 0;
+                if (value != 0)
+                    CrossFirebasePushNotification.Current.UnsubscribeAll();
                 OnPropertyChanged();
             }
         }
@@ -136,9 +141,15 @@ namespace ElveMex.Global
             }
         }
 
-        public bool ProgLegendVisible { get; set; } = true;
+        /// <summary>
+        /// Set by the app's resource of the same name.
+        /// </summary>
+        public bool ProgLegendVisible => (bool)Xamarin.Forms.Application.Current.Resources[nameof(ProgLegendVisible)];
 
-        public bool timeRangeVisible { get; set; } = true;
+        /// <summary>
+        /// The AM/PM switch of the program page shows only in 12-hour format.
+        /// </summary>
+        public bool timeRangeVisible => HoursFormat == 0;
 
         public bool IsReloadingChartRequired { get; set; }
 

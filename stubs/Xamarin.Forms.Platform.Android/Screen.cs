@@ -580,6 +580,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         // A finger goes down at the first point, moves through the others and lifts at the last.
+        // As on the phone, a view that does not handle the press gets nothing more of the gesture.
         string Touch(string argument)
         {
             var (nameOrText, rest) = Split(argument);
@@ -594,7 +595,12 @@ namespace Xamarin.Forms.Platform.Android
             }
             var points = Enumerable.Range(0, numbers.Count / 2).Select(i => new SKPoint(numbers[2 * i], numbers[2 * i + 1])).ToList();
             var id = ++touchId;
-            canvas.SendTouch(new SKTouchEventArgs(id, SKTouchAction.Pressed, points[0], true));
+            var pressed = new SKTouchEventArgs(id, SKTouchAction.Pressed, points[0], true);
+            canvas.SendTouch(pressed);
+            if (!pressed.Handled)
+            {
+                return null;
+            }
             foreach (var point in points.Skip(1))
             {
                 canvas.SendTouch(new SKTouchEventArgs(id, SKTouchAction.Moved, point, true));

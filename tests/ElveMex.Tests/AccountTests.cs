@@ -246,6 +246,8 @@ namespace ElveMex.Tests
                     var page = (GestioneTermostato)Host.TopPage;
                     Assert.Equal("demo", Host.Invoke(() => page.Termostato.Seriale));
                     Assert.True(Lit("OnOffBtn") && Lit("ManualBtn"));
+                    // The dial shows the demo heater's temperature, not "--".
+                    Assert.Contains("CurrentTemperature=40 IsActive=True IsSampling=True", phone.Do("show"));
 
                     phone.Tap("OnOffBtn");
                     Assert.Equal(AppResources.turnoff_confirm, Alert(phone, AppResources.yes_msg));

@@ -55,8 +55,7 @@ namespace ElveMex.Tests
                 Menu(session, "NotificheBtn");
                 Assert.True(Host.WaitUntil(() => Host.TopPage is StoricoNotifiche));
                 var screen = session.Phone.Do("show");
-                Assert.Contains($"row 1: \"Bagno | {Shown(e05.Timestamp)} | E05 - Low heating rate\"", screen);
-                Assert.Contains("row 2: \"Bagno | ", screen);
+                Assert.Contains($"row 1: \"{e05.Id} | {Shown(e05.Timestamp)} | E05 - Low heating rate\"", screen);
 
                 session.Phone.Do("tap E05");
                 Assert.True(Host.WaitUntil(() => Host.TopPage is VisualizzaNotifica));

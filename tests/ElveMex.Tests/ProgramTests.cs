@@ -5,7 +5,6 @@ using ElveMex.Components.Custom;
 using ElveMex.Resx;
 using Microcharts.Forms;
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -31,12 +30,11 @@ namespace ElveMex.Tests
         }
 
         /// <summary>
-        /// A finger on the chart of a day: Android sends the press only, as the chart does not take it.
+        /// A finger on the chart of a day.
         /// </summary>
-        static void TouchDay(int day)
+        static void TouchDay(CloudApp session, int day)
         {
-            var chart = OnScreen<ChartView>()[day];
-            Host.Invoke(() => chart.SendTouch(new SKTouchEventArgs(1, SKTouchAction.Pressed, new SKPoint(10, 10), true)));
+            session.Phone.Do($"touch ChartView#{day + 1} 10 10");
             Assert.True(Host.WaitUntil(() => Host.TopPage is ProgPage));
             Host.Settle();
         }
@@ -68,15 +66,25 @@ namespace ElveMex.Tests
         [Fact]
         public void TheWeekIsEditedCopiedAndSaved()
         {
-            using (var session = HeaterPageTests.SignedIn(() => Settings.HoursFormat = 0))
+            using (var session = HeaterPageTests.SignedIn(null))
             {
                 OpenProgram(session);
                 var charts = OnScreen<ChartView>();
                 Assert.Equal(7, charts.Count);
                 Assert.All(charts, c => Assert.True(Drawn(c.LastSnapshot) > 1000));
 
+                // The app hides the legend; the AM/PM switch shows once the settings choose 12 hours.
+                TouchDay(session, 0);
+                var screen = session.Phone.Do("show");
+                Assert.DoesNotContain("HEATING PERMITTED", screen);
+                Assert.DoesNotContain("Switch timeRange", screen);
+                NotificationTests.Menu(session, "ImpostazioniBtn");
+                session.Phone.Do("tap 12");
+                session.Phone.Do("back");
+                Host.Settle();
+                Assert.Contains("Switch timeRange", session.Phone.Do("show"));
+
                 // Monday: 3 o'clock on in the morning half, 18 o'clock off in the afternoon half.
-                TouchDay(0);
                 var calendar = session.Phone.Find<CalendarView>("calendarView");
                 session.Phone.Do("touch calendarView " + Segment(calendar, 3, 12));
                 session.Phone.Do("tap " + AppResources.PM_msg);
@@ -126,7 +134,7 @@ namespace ElveMex.Tests
                     Array.Fill(session.Cloud.Heaters["SN1"].DayPrg, Day(Enumerable.Range(0, 24).ToArray()));
                 }
                 OpenProgram(session);
-                TouchDay(0);
+                TouchDay(session, 0);
                 Assert.False(session.Phone.Find<CalendarView>("calendarView").Hours[0]);
                 session.Phone.Do("tap " + AppResources.back_msg);
                 session.Phone.Do("tap " + AppResources.exit_msg);
@@ -134,7 +142,7 @@ namespace ElveMex.Tests
 
                 Settings.TimeBeforeProgReload = 0;
                 OpenProgram(session);
-                TouchDay(0);
+                TouchDay(session, 0);
                 Assert.All(session.Phone.Find<CalendarView>("calendarView").Hours.Values, Assert.True);
                 session.Phone.Do("tap " + AppResources.back_msg);
                 session.Phone.Do("tap " + AppResources.exit_msg);
@@ -157,6 +165,15 @@ namespace ElveMex.Tests
                 Assert.Equal(Day(1), session.Cloud.Heaters["SN1"].DayPrg[0]);
                 Assert.True(Host.TopPage is GestioneTermostato);
                 Assert.True(session.Phone.Find<CircularSlider>("slider").IsEnabled);
+
+                // Declined with no fresh program: it is read from the heater first, then the mode is sent.
+                session.Phone.Tap("EcoBtn");
+                session.Phone.Do("answer " + AppResources.yes_msg);
+                Assert.True(Host.WaitUntil(() => HeaterPageTests.Heater(session).Cmd == 3));
+                Settings.TimeBeforeProgReload = 0;
+                session.Phone.Tap("ProgramBtn");
+                session.Phone.Do("answer " + AppResources.no_msg);
+                Assert.True(Host.WaitUntil(() => HeaterPageTests.Heater(session).Cmd == 17));
             }
         }
     }

@@ -169,8 +169,8 @@ namespace ElveMex.Tests
                     Open(phone, "ImpostazioniBtn");
                     phone.Do("tap No");
                     Assert.False(Settings.NotificationEnabled);
+                    Assert.Empty(CrossFirebasePushNotification.Current.SubscribedTopics);
 
-                    CrossFirebasePushNotification.Current.UnsubscribeAll();
                     phone.Restart();
                     session.SignIn(Anna, "pw1");
                     Assert.Empty(CrossFirebasePushNotification.Current.SubscribedTopics);

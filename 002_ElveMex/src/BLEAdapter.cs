@@ -233,7 +233,7 @@ namespace ElveMex
                         string nome = conf.Etichetta.Trim(); // evita gli spazi all'inizio e alla fine
 
                         // Keeps the text after the first '=', so "A=7" gives "7".
-                        String seriale = serial.Split('=').Length == 0 ? serial : serial.Split('=')[1];
+                        String seriale = serial.Split('=').Length < 2 ? serial : serial.Split('=')[1];
 
                         var values = new Dictionary<string, string>
                                     {
@@ -267,15 +267,15 @@ namespace ElveMex
 
                         Termostato termostato = JsonConvert.DeserializeObject<Termostato>(responseString);
                         // Alerts use the topic "<serial>-<language>". When that topic is missing,
-                        // every topic starting with the serial is dropped first, so after a
-                        // language change only the current one stays.
+                        // every topic starting with the serial and a dash is dropped first, so
+                        // after a language change only the current one stays.
                         String[] topics = CrossFirebasePushNotification.Current.SubscribedTopics;
                         if (!topics.Contains(seriale + "-" + Settings.Language))
                         {
                             //The country is not saved anywere in the ESP32 so we cannot unsubscribe from a wrongly country-based topic
                             for (int ii = 0; ii < topics.Length; ii++)
                             {
-                                if (topics[ii].StartsWith(seriale))
+                                if (topics[ii].StartsWith(seriale + "-"))
                                 {
                                     CrossFirebasePushNotification.Current.Unsubscribe(topics[ii]);
                                 }
@@ -315,6 +315,10 @@ namespace ElveMex
 
                     }
                     i++;
+                }
+                if (!found)
+                {
+                    throw new Exception(AppResources.aggiungiTermostato_notmw);
                 }
             }
             catch (Exception e)

@@ -52,6 +52,11 @@ namespace ElveMex
                     new KeyValuePair<string, string>("app", App.Name)
                 });
                 var response = await client.PostAsync(Settings.ChangePasswordUrl, content);
+                // Any status other than 200 means the server did not take the change.
+                if (response.StatusCode != System.Net.HttpStatusCode.OK)
+                {
+                    throw new Exception(Resx.AppResources.timeoutWifi);
+                }
 
                 string responseString = await response.Content.ReadAsStringAsync();
                 // A reply starting with "KO" means the server refused; everything after its first

@@ -226,8 +226,8 @@ namespace ElveMex
             {
                 if (_prog != value)
                 {
-                    OnPropertyChanged();
                     _prog = value;
+                    OnPropertyChanged();
                 }
             }
         }
@@ -381,7 +381,14 @@ namespace ElveMex
             } else
             {
                 openSettingsOnProg = true;
-                await GetProg();
+                try
+                {
+                    await GetProg();
+                }
+                catch (Exception ex)
+                {
+                    CommandFailed(ex);
+                }
             }
             return;
         }
@@ -505,14 +512,29 @@ namespace ElveMex
                 {
 
                     this.slider.DesiredTemperature = temperature;
-                    await SetupProg();
+                    try
+                    {
+                        await SetupProg();
+                    }
+                    catch (Exception ex)
+                    {
+                        CommandFailed(ex);
+                    }
                     if (!demo) StartRefreshTimer();
                 }
             }
             else
             {
                 setupProgOnProg = !openProgAnswer;
-                await GetProg();
+                try
+                {
+                    await GetProg();
+                }
+                catch (Exception ex)
+                {
+                    CommandFailed(ex);
+                    StartRefreshTimer();
+                }
             }
         }
 
@@ -683,22 +705,29 @@ namespace ElveMex
                 Converters = new[] { new FormatNumbersAsTextConverter() },
                 NullValueHandling = NullValueHandling.Ignore,
             });
-            if (!mqttClient.IsConnected)
+            try
             {
-                await mqttClient.ConnectAsync(options);
+                if (!mqttClient.IsConnected)
+                {
+                    await mqttClient.ConnectAsync(options);
+                }
+
+                MqttTopicFilter topicFilter = new MqttTopicFilterBuilder()
+                                   .WithTopic("P/" + this.Termostato.Seriale + "/STATUS")
+                                   .Build();
+                await mqttClient.SubscribeAsync(topicFilter);
+
+                var applicationMessage = new MqttApplicationMessageBuilder()
+                .WithTopic("P/" + this.Termostato.Seriale + "/CMD/SET_STATUS")
+                .WithPayload(jsonSettings)
+                .Build();
+
+                await mqttClient.PublishAsync(applicationMessage);
             }
-
-            MqttTopicFilter topicFilter = new MqttTopicFilterBuilder()
-                               .WithTopic("P/" + this.Termostato.Seriale + "/STATUS")
-                               .Build();
-            await mqttClient.SubscribeAsync(topicFilter);
-
-            var applicationMessage = new MqttApplicationMessageBuilder()
-            .WithTopic("P/" + this.Termostato.Seriale + "/CMD/SET_STATUS")
-            .WithPayload(jsonSettings)
-            .Build();
-
-            await mqttClient.PublishAsync(applicationMessage);
+            catch (Exception ex)
+            {
+                CommandFailed(ex);
+            }
             StartRefreshTimer();
         }
 
@@ -752,22 +781,29 @@ namespace ElveMex
                     Converters = new[] { new FormatNumbersAsTextConverter() },
                     NullValueHandling = NullValueHandling.Ignore,
                 });
-                if (!mqttClient.IsConnected)
+                try
                 {
-                    await mqttClient.ConnectAsync(options);
+                    if (!mqttClient.IsConnected)
+                    {
+                        await mqttClient.ConnectAsync(options);
+                    }
+
+                    MqttTopicFilter topicFilter = new MqttTopicFilterBuilder()
+                                       .WithTopic("P/" + this.Termostato.Seriale + "/STATUS")
+                                       .Build();
+                    await mqttClient.SubscribeAsync(topicFilter);
+
+                    var applicationMessage = new MqttApplicationMessageBuilder()
+                    .WithTopic("P/" + this.Termostato.Seriale + "/CMD/SET_STATUS")
+                    .WithPayload(jsonSettings)
+                    .Build();
+
+                    await mqttClient.PublishAsync(applicationMessage);
                 }
-
-                MqttTopicFilter topicFilter = new MqttTopicFilterBuilder()
-                                   .WithTopic("P/" + this.Termostato.Seriale + "/STATUS")
-                                   .Build();
-                await mqttClient.SubscribeAsync(topicFilter);
-
-                var applicationMessage = new MqttApplicationMessageBuilder()
-                .WithTopic("P/" + this.Termostato.Seriale + "/CMD/SET_STATUS")
-                .WithPayload(jsonSettings)
-                .Build();
-
-                await mqttClient.PublishAsync(applicationMessage);
+                catch (Exception ex)
+                {
+                    CommandFailed(ex);
+                }
                 StartRefreshTimer();
             }
         }
@@ -837,33 +873,40 @@ namespace ElveMex
                         Converters = new[] { new FormatNumbersAsTextConverter() },
                         NullValueHandling = NullValueHandling.Ignore,
                     });
-                    if (!mqttClient.IsConnected)
+                    try
                     {
-                        await mqttClient.ConnectAsync(options);
+                        if (!mqttClient.IsConnected)
+                        {
+                            await mqttClient.ConnectAsync(options);
+                        }
+
+                        MqttTopicFilter topicFilter = new MqttTopicFilterBuilder()
+                                           .WithTopic("P/" + this.Termostato.Seriale + "/STATUS")
+                                           .Build();
+                        await mqttClient.SubscribeAsync(topicFilter);
+
+                        var applicationMessage = new MqttApplicationMessageBuilder()
+                        .WithTopic("P/" + this.Termostato.Seriale + "/CMD/SET_STATUS")
+                        .WithPayload(jsonSettings)
+                        .Build();
+
+                        await mqttClient.PublishAsync(applicationMessage);
+
+                        // OnOffBtn.ON still holds the state from before the click, so the display
+                        // flips to the opposite state. The command above reads the same value, so it
+                        // must be built before these calls.
+                        if (OnOffBtn.ON)
+                        {
+                            this.DisplayOFF();
+                        }
+                        else
+                        {
+                            this.DisplayON();
+                        }
                     }
-
-                    MqttTopicFilter topicFilter = new MqttTopicFilterBuilder()
-                                       .WithTopic("P/" + this.Termostato.Seriale + "/STATUS")
-                                       .Build();
-                    await mqttClient.SubscribeAsync(topicFilter);
-
-                    var applicationMessage = new MqttApplicationMessageBuilder()
-                    .WithTopic("P/" + this.Termostato.Seriale + "/CMD/SET_STATUS")
-                    .WithPayload(jsonSettings)
-                    .Build();
-
-                    await mqttClient.PublishAsync(applicationMessage);
-
-                    // OnOffBtn.ON still holds the state from before the click, so the display
-                    // flips to the opposite state. The command above reads the same value, so it
-                    // must be built before these calls.
-                    if (OnOffBtn.ON)
+                    catch (Exception ex)
                     {
-                        this.DisplayOFF();
-                    }
-                    else
-                    {
-                        this.DisplayON();
+                        CommandFailed(ex);
                     }
                     StartRefreshTimer();
                 }

@@ -42,9 +42,28 @@ namespace ElveMex
 
         }
 
+        /// <summary>
+        /// A command that could not reach the broker (connect, subscribe or publish failed) is
+        /// logged and shown with the no-answer toast.
+        /// </summary>
+        void CommandFailed(Exception e)
+        {
+            Console.WriteLine(string.Format("Errore durante il comando: {0}", e.Message));
+            page.DisplayToast(AppResources.timeoutWifi, 3);
+        }
+
         async void HolidayPicker_Unfocused(object sender, FocusEventArgs e)
         {
-            await ManageHoliday();
+            try
+            {
+                await ManageHoliday();
+            }
+            catch (Exception ex)
+            {
+                revertButton();
+                CancelStatusMessage();
+                CommandFailed(ex);
+            }
             // The holiday button stopped the timers, so refreshing is restarted after the holiday
             // step is handled, whatever its outcome.
             StartRefreshTimer();
@@ -183,7 +202,15 @@ namespace ElveMex
                 int max = prog.GetMax();
                 prog.SetTemp(slider.DesiredTemperature, max);
 
-                await SetupProg(prog, (int)slider.DesiredTemperature);
+                try
+                {
+                    await SetupProg(prog, (int)slider.DesiredTemperature);
+                }
+                catch (Exception ex)
+                {
+                    slider.DesiredTemperature = prevTemp;
+                    CommandFailed(ex);
+                }
             }
         }
 

@@ -32,15 +32,19 @@ namespace ElveMex
         {
             // Removes the add/import pages that sit below this one, so that Back skips them once
             // the heater has answered. The Count > 3 check keeps the index at Count - 3 in range.
-            if (Navigation.NavigationStack.Count > 3 && Navigation.NavigationStack[Navigation.NavigationStack.Count - 3 ] is AggiungiImportaTermostato)
+            // Messages arrive on the client's thread, so the stack is changed on the main thread.
+            Device.BeginInvokeOnMainThread(() =>
             {
-                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 3]);
-            }
+                if (Navigation.NavigationStack.Count > 3 && Navigation.NavigationStack[Navigation.NavigationStack.Count - 3 ] is AggiungiImportaTermostato)
+                {
+                    Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 3]);
+                }
 
-            if (Navigation.NavigationStack.Count > 1 && Navigation.NavigationStack[Navigation.NavigationStack.Count - 2] is AggiungiTermostato)
-            {
-                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
-            }
+                if (Navigation.NavigationStack.Count > 1 && Navigation.NavigationStack[Navigation.NavigationStack.Count - 2] is AggiungiTermostato)
+                {
+                    Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+                }
+            });
 
             // The serial is the second segment of the topic. For example, "x/SN1/STATUS" gives
             // "SN1".
@@ -180,14 +184,14 @@ namespace ElveMex
 
             if (eventArgs.ApplicationMessage.Topic.EndsWith("PRG"))
             {
-                // PRG messages that were not requested are ignored. The flag is cleared first, so
-                // each request is handled only once.
+                // PRG messages that were not requested are ignored. The shown heater's reply clears
+                // the flag first, so each request is handled only once.
                 if (!progRequested)
                 {
                     return;
                 }
 
-                progRequested = false;
+                if (seriale.Equals(Termostato.Seriale)) progRequested = false;
 
                 // An invalid program is not cached, and the code below falls back to the previous
                 // cache or to an empty Prog.

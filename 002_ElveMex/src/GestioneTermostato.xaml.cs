@@ -514,7 +514,8 @@ namespace ElveMex
                 init = false;
                 Device.BeginInvokeOnMainThread(() => { UpdateToast(); });
             }
-            return Task.Run(() =>
+            // The slider, the buttons and the bound properties change on the main thread.
+            return Device.InvokeOnMainThreadAsync(() =>
             {
                 try
                 {

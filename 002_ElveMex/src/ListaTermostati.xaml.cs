@@ -93,15 +93,6 @@ namespace ElveMex
             };
             var content = new FormUrlEncodedContent(values);
             try {
-                //Unsubscribe
-                foreach (var topic in CrossFirebasePushNotification.Current.SubscribedTopics) {
-                    // Topics whose name begins with the serial belong to the thermostat being
-                    // removed.
-                    if (topic.StartsWith(seriale)) {
-                        CrossFirebasePushNotification.Current.Unsubscribe(topic);
-                    }
-                }
-
                 var response = await client.PostAsync(Settings.DissociaTermostatoUrl, content);
                 // Any status other than 200 is shown with the Wi-Fi timeout message.
                 if (response.StatusCode != HttpStatusCode.OK) {
@@ -113,6 +104,14 @@ namespace ElveMex
                     // shorter than three characters throws here and shows the generic
                     // unexpected-error alert.
                     throw new WebException(result.Substring(3));
+                }
+                //Unsubscribe, once the server has dissociated the thermostat
+                foreach (var topic in CrossFirebasePushNotification.Current.SubscribedTopics) {
+                    // Topics whose name begins with the serial and a dash belong to the
+                    // thermostat being removed.
+                    if (topic.StartsWith(seriale + "-")) {
+                        CrossFirebasePushNotification.Current.Unsubscribe(topic);
+                    }
                 }
                 var gtermostato = GestioneTermostato.GetInstance();
                 var oldSeriale = gtermostato.Termostato.Seriale; 

@@ -154,6 +154,10 @@ namespace ElveMex
                         { "app", App.Name}
                     });
                     HttpResponseMessage response = await client.PostAsync(Settings.ResetPasswordUrl, content);
+                    if (response.StatusCode != System.Net.HttpStatusCode.OK)
+                    {
+                        throw new Exception(Resx.AppResources.timeoutWifi);
+                    }
                     string result = await response.Content.ReadAsStringAsync();
                     if (result.StartsWith("KO"))
                     {

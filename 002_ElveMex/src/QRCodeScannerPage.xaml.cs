@@ -41,19 +41,21 @@ namespace ElveMex
 			// Scan results arrive off the main thread, and alerts and navigation must run on it.
 			Device.BeginInvokeOnMainThread(async () =>
 			{
-				// Analysis stops here so further scans cannot start a second request; only the
-				// catch block turns it back on.
+				// Analysis stops here so further scans cannot start a second request; the
+				// connectivity checks and the catch block turn it back on.
 				zxing.IsAnalyzing = false;
 
 				NetworkAccess current = Connectivity.NetworkAccess;
 				if (current != NetworkAccess.Internet)
 				{
 					await DisplayAlert(ElveMex.Resx.AppResources.error_msg, ElveMex.Resx.AppResources.internet_msg, ElveMex.Resx.AppResources.close_msg);
+					zxing.IsAnalyzing = true;
 					return;
 				}
 				if (!Utils.CheckForInternetConnection())
 				{
 					await DisplayAlert(ElveMex.Resx.AppResources.error_msg, ElveMex.Resx.AppResources.timeoutWifi, ElveMex.Resx.AppResources.close_msg);
+					zxing.IsAnalyzing = true;
 					return;
 				}
 
@@ -104,7 +106,7 @@ namespace ElveMex
 						{
 							foreach(var p in topics)
 							{
-								if(p.StartsWith(temp.Seriale))
+								if(p.StartsWith(temp.Seriale + "-"))
 										CrossFirebasePushNotification.Current.Unsubscribe(p);
 							}
 							CrossFirebasePushNotification.Current.Subscribe(temp.Seriale + "-" + Settings.Language);

@@ -44,13 +44,21 @@ namespace ElveMex
 
             OTA ota = new OTA(url, otaPort.Text, otaVersion.Text);
 
-            if (!mqttClient.IsConnected)
+            try
             {
-                await mqttClient.ConnectAsync(options);
+                if (!mqttClient.IsConnected)
+                {
+                    await mqttClient.ConnectAsync(options);
+                }
+                // Topic is P/<current thermostat>/CMD/SET_OTA; the payload is the OTA object
+                // serialized to JSON.
+                await mqttClient.PublishAsync(new MqttApplicationMessageBuilder().WithTopic("P/" + Settings.TermostatoCorrente + "/CMD/SET_OTA").WithPayload(JsonConvert.SerializeObject(ota)).Build());
             }
-            // Topic is P/<current thermostat>/CMD/SET_OTA; the payload is the OTA object
-            // serialized to JSON.
-            await mqttClient.PublishAsync(new MqttApplicationMessageBuilder().WithTopic("P/" + Settings.TermostatoCorrente + "/CMD/SET_OTA").WithPayload(JsonConvert.SerializeObject(ota)).Build());
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "Chiudi");
+                return;
+            }
             // Confirms only that the message was published, not that the device applied the
             // update.
             await DisplayAlert("Info", "Comando di aggiornamento inviato correttamente","Chiudi");

@@ -222,6 +222,15 @@ namespace ElveMex.Tests
                 Assert.Equal("pw3", session.Cloud.Users["must@example.com"].Password);
 
                 phone.Do("type confermaPassword new3");
+                // A server that answers with an error status has not taken the change.
+                var server = Settings.ServerUrl;
+                Settings.ServerUrl = server + "/gone";
+                phone.Tap("ChangePasswordBtn");
+                Assert.Equal(AppResources.timeoutWifi, Alert(phone));
+                Assert.IsType<CambiaPassword>(Host.TopPage);
+                Assert.NotEqual("new3", Settings.Password);
+                Settings.ServerUrl = server;
+
                 phone.Tap("ChangePasswordBtn");
                 Assert.Equal(AppResources.loginCS_changeOK, Alert(phone));
                 Assert.True(Host.WaitUntil(() => Host.TopPage is Login));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using ElveMex.Resx;
+using Microcharts;
 using Microcharts.Forms;
 using SkiaSharp;
 using Xamarin.Forms.Platform.Android;
@@ -149,6 +150,22 @@ namespace ElveMex.Tests
                 Assert.Equal(AppResources.avviso_impostazione_tariffa, Alert());
                 Assert.True(Host.Answer(AppResources.close_msg));
                 Assert.True(Host.WaitUntil(() => Host.TopPage is ImpostaTariffe));
+            }
+        }
+
+        [Fact]
+        public void ChartsDrawWithoutEntriesAndWithoutLabels()
+        {
+            using (new AppSession())
+            using (var surface = SKSurface.Create(new SKImageInfo(300, 200)))
+            {
+                // An Arabic consumption chart whose first bar has no label.
+                Settings.Language = "ar";
+                var unnamed = new[] { new ChartEntry(2) { ValueLabel = "2.00" }, new ChartEntry(1) { Label = "1", ValueLabel = "1.00" } };
+                Host.Invoke(() => new TMWChartV2(true, "0.0") { Entries = unnamed }.Draw(surface.Canvas, 300, 200));
+
+                new TMWChart { Entries = new ChartEntry[0] }.Draw(surface.Canvas, 300, 200);
+                new TMWChart { Entries = new[] { new ChartEntry(1) } }.Draw(surface.Canvas, 300, 200);
             }
         }
     }

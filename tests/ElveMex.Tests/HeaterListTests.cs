@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Acr.UserDialogs;
 using ElveMex.Resx;
 using Plugin.BLE;
 using SkiaSharp;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ZXing;
@@ -121,6 +123,10 @@ namespace ElveMex.Tests
                     phone.Do("select networks Office");
                     phone.Do("type pwd secret");
                     phone.Do("type etichetta Casa");
+                    // The add pages leave the stack on the main thread once the heater answers.
+                    var main = Host.Invoke(() => Thread.CurrentThread);
+                    var removedOffMain = false;
+                    Host.App.MainPage.ChildRemoved += (s, e) => removedOffMain |= Thread.CurrentThread != main;
                     phone.Tap(AppResources.aggiungiTermostato_connTherm);
 
                     var page = CloudApp.HeaterPage(20000);
@@ -132,6 +138,8 @@ namespace ElveMex.Tests
                     Assert.Contains("FlexPicker termostatiPicker \"Casa\" items: Casa", phone.Do("show"));
                     // The new heater answers: its status replaces the page's placeholder one.
                     Assert.True(Host.WaitUntil(() => page.StatusInfo.T_Avg == assigned.Status.T_Avg && page.StatusInfo.Country == "Argentina/Buenos_Aires", 15000));
+                    Assert.True(Host.WaitUntil(() => Host.Invoke(() => page.Navigation.NavigationStack.Count) == 2));
+                    Assert.False(removedOffMain);
                 }
             }
             finally
@@ -214,6 +222,19 @@ namespace ElveMex.Tests
                 var code = ElveMexCloud.Cloud.ShareCode(session.Cloud.Users["bruno@example.com"], session.Cloud.Heaters["BR1"]);
                 phone.Do("scan " + QrImage(phone, code.Substring(1)));
                 Assert.Equal(AppResources.error_msg + ": Invalid code", Alert(phone));
+                Assert.True(Host.Invoke(() => Host.Find<ZXingScannerView>("zxing").IsAnalyzing));
+
+                // Without internet the code is refused, and the camera goes on reading.
+                try
+                {
+                    Connectivity.NetworkAccess = NetworkAccess.None;
+                    phone.Do("scan " + QrImage(phone, code));
+                    Assert.Equal(Error(AppResources.internet_msg), Alert(phone));
+                }
+                finally
+                {
+                    Connectivity.NetworkAccess = NetworkAccess.Internet;
+                }
                 Assert.True(Host.Invoke(() => Host.Find<ZXingScannerView>("zxing").IsAnalyzing));
 
                 phone.Do("scan " + QrImage(phone, code));

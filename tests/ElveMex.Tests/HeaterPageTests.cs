@@ -160,6 +160,17 @@ namespace ElveMex.Tests
                 double minutes = (day - Zones.Asia.Tokyo.ToLocalTime(DateTime.UtcNow, false)).TotalMinutes;
                 Assert.InRange(Heater(session).Time_Back_Cmd, minutes - 2, minutes);
                 Assert.Contains(string.Format(AppResources.gestioneTermostatoCS_stopHoliday, day.ToString("dd/MM/yyyy")), session.Phone.Do("show"));
+
+                // With the broker gone the new date does not stand: the page says so and goes on.
+                var page = (GestioneTermostato)Host.TopPage;
+                session.Cloud.Stop();
+                Assert.True(Host.WaitUntil(() => !page.mqttClient.IsConnected));
+                session.Phone.Tap("HolidayBtn");
+                session.Phone.Do("select HolidayPicker " + day.AddDays(1).ToString("yyyy-MM-dd"));
+                session.Phone.Do("answer " + AppResources.yes_msg);
+                Assert.True(Host.WaitUntil(() => session.Phone.Do("show").Contains(AppResources.timeoutWifi)));
+                Assert.DoesNotContain(string.Format(AppResources.gestioneTermostatoCS_stopHoliday, day.AddDays(1).ToString("dd/MM/yyyy")), session.Phone.Do("show"));
+                Assert.Empty(Host.Errors);
             }
         }
 

@@ -123,6 +123,14 @@ namespace ElveMex.Tests
                 Send("https://updates.example/tmw/2.0.bin", "8443", "2.0.0");
                 Assert.True(Host.Answer("Chiudi"));
                 Assert.True(Host.WaitUntil(() => Ota().Ota_Url == "https://updates.example/tmw/2.0.bin"));
+
+                // With the broker gone nothing is sent, and the page says so instead of stopping.
+                session.Cloud.Stop();
+                Assert.True(Host.WaitUntil(() => !GestioneTermostato.GetInstance().mqttClient.IsConnected));
+                Send("fw.bin", "443", "1.6.0");
+                Assert.True(Host.WaitUntil(() => Host.Dialogs.Count > 0));
+                Assert.Equal("Error", Host.Dialogs.Last().Title);
+                Assert.Empty(Host.Errors);
             }
         }
 

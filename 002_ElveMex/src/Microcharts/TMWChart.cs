@@ -20,12 +20,12 @@ namespace Microcharts
 
         public override void DrawContent(SKCanvas canvas, int width, int height)
         {
-            if (Entries != null)
+            // Max throws on an empty sequence, so a chart with no entries draws nothing.
+            if (Entries != null && Entries.Any())
             {
                 var labels = Entries.Select(x => x.Label).ToArray();
                 var labelSizes = MeasureLabels(labels);
-                // Left column width is the widest label plus a margin on each side. Max throws on
-                // an empty sequence, so Entries must hold at least one entry.
+                // Left column width is the widest label plus a margin on each side.
                 var origin = Margin + labelSizes.Max(x => x.Width) + Margin;
 
                 var valueLabelSizes = MeasureLabels(Entries.Select(x => x.ValueLabel).ToArray());
@@ -174,7 +174,7 @@ namespace Microcharts
                     paint.Typeface = this.Typeface;
                     // The baseline is moved down by half the measured height to centre the text on
                     // the row.
-                    canvas.DrawText(texts[i], X + Margin, point.Y + sizes[i].Height / 2, paint);
+                    canvas.DrawText(texts[i] ?? "", X + Margin, point.Y + sizes[i].Height / 2, paint);
                 }
             }
         }

@@ -182,9 +182,9 @@ namespace Microcharts
                 var entry = Entries.ElementAt(i);
                 var point = points[i];
 
-                // The check is on the entry's ValueLabel, while the text drawn is texts[i].
-                // Entries without a value label get no footer label.
-                if (!string.IsNullOrEmpty(entry.ValueLabel))
+                // The check is on the entry's ValueLabel and on the text drawn, texts[i].
+                // Entries without a value label or a label get no footer label.
+                if (!string.IsNullOrEmpty(entry.ValueLabel) && !string.IsNullOrEmpty(texts[i]))
                 {
                     // Restoring the canvas after each label undoes that label's rotate and
                     // translate.
@@ -207,12 +207,14 @@ namespace Microcharts
                                 // The typeface is chosen from the first character, so text must be
                                 // non-empty on this path.
                                 paint.Typeface = SKFontManager.Default.MatchCharacter(text[0]);
-                                // Convert Typeface to HarfBuzzSharp.Face blob
-                                var face = new Face(paint.Typeface.OpenStream().ToHarfBuzzBlob(), 0);
+                                // Convert Typeface to HarfBuzzSharp.Face blob; the native objects
+                                // are released when the label is drawn.
+                                using var blob = paint.Typeface.OpenStream().ToHarfBuzzBlob();
+                                using var face = new Face(blob, 0);
                                 // Create HarfBuzzSharp font
-                                var font = new Font(face);
+                                using var font = new Font(face);
 
-                                var buffer = new HarfBuzzSharp.Buffer();
+                                using var buffer = new HarfBuzzSharp.Buffer();
                                 buffer.AddUtf16(text);
                                 buffer.GuessSegmentProperties();
 
@@ -261,7 +263,7 @@ namespace Microcharts
 
                             if ("ar".Equals(Settings.Language))
                             {
-                                var shaper = new SKShaper(paint.Typeface);
+                                using var shaper = new SKShaper(paint.Typeface);
                                 canvas.DrawShapedText(shaper, text, 0, 0, paint);
                             }
                             else

@@ -8,6 +8,7 @@ namespace ElveMex.Components.Custom
     public partial class PageTemplate : ContentView
     {
         private TapGestureRecognizer _tapGestureRecognizer;
+        private System.Timers.Timer _toastTimer;
 
         public PageTemplate()
         {
@@ -59,7 +60,9 @@ namespace ElveMex.Components.Custom
                 {
                     // AutoReset false makes it fire once; seconds are turned into milliseconds, so
                     // the default 6 gives 6000.
-                    var timer = new System.Timers.Timer(seconds * 1000) { AutoReset = false };
+                    // An earlier toast's timer is stopped, so it cannot hide this toast.
+                    _toastTimer?.Stop();
+                    var timer = _toastTimer = new System.Timers.Timer(seconds * 1000) { AutoReset = false };
                     timer.Elapsed += (sender, e) =>
                     {
                         // Elapsed is raised off the UI thread, so the view changes are marshalled

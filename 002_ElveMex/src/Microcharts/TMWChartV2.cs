@@ -208,7 +208,7 @@ namespace Microcharts
                                 // non-empty on this path.
                                 paint.Typeface = SKFontManager.Default.MatchCharacter(text[0]);
                                 // Convert Typeface to HarfBuzzSharp.Face blob; the native objects
-                                // are released when the label is drawn.
+                                // are released once the width is measured.
                                 using var blob = paint.Typeface.OpenStream().ToHarfBuzzBlob();
                                 using var face = new Face(blob, 0);
                                 // Create HarfBuzzSharp font

@@ -68,7 +68,20 @@ namespace ElveMexCloud
             MqttPort = mqttPort != 0 ? mqttPort : FreePort();
             started = true;
             StartBroker();
-            StartHttp();
+            // A port that was free a moment ago can be taken before the listener binds it; a
+            // port picked here is then replaced by another free one.
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    StartHttp();
+                    break;
+                }
+                catch (System.Net.HttpListenerException) when (httpPort == 0 && attempt < 5)
+                {
+                    HttpPort = FreePort();
+                }
+            }
         }
 
         /// <summary>

@@ -60,10 +60,10 @@ namespace ElveMex
 
                 string responseString = await response.Content.ReadAsStringAsync();
                 // A reply starting with "KO" means the server refused; everything after its first
-                // three characters is shown as the error text.
+                // three characters is shown as the error text, or the no-answer message if there is none.
                 if (responseString.StartsWith("KO"))
                 {
-                    throw new Exception(responseString.Substring(3));
+                    throw new Exception(responseString.Length > 3 ? responseString.Substring(3) : Resx.AppResources.timeoutWifi);
                 }
 
                 await DisplayAlert(Resx.AppResources.info_msg, Resx.AppResources.loginCS_changeOK, Resx.AppResources.close_msg);

@@ -39,28 +39,28 @@ namespace ElveMex {
 
             // Each tick mirrors one bit of its mask, e.g. VolatileErrors 0x05 ticks NTC1 c.c. and
             // NTC2 c.c. only.
-            EV_NTC1_CC_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & 0x01) != 0;
-            EV_NTC1_CA_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & 0x02) != 0;
-            EV_NTC2_CC_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & 0x04) != 0;
-            EV_NTC2_CA_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & 0x08) != 0;
-            EV_DELTA_SONDE_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & 0x10) != 0;
-            EV_ERRORE_COMM_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & 0x20) != 0;
-            EV_LOW_HEATING_RATE_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & 0x40) != 0;
+            EV_NTC1_CC_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & ErroriVolatili.NTC1_CC) != 0;
+            EV_NTC1_CA_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & ErroriVolatili.NTC1_CA) != 0;
+            EV_NTC2_CC_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & ErroriVolatili.NTC2_CC) != 0;
+            EV_NTC2_CA_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & ErroriVolatili.NTC2_CA) != 0;
+            EV_DELTA_SONDE_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & ErroriVolatili.DELTA_SONDE) != 0;
+            EV_ERRORE_COMM_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & ErroriVolatili.ERROR_MISSING_COMM) != 0;
+            EV_LOW_HEATING_RATE_CHECKBOX.IsChecked = (StatusInfo.VolatileErrors & ErroriVolatili.LOW_HEATING_RATE) != 0;
 
 
-            ENV_ERROR_OVERHEATING_CHECKBOX.IsChecked = (StatusInfo.NonVolatileErrors & 0x01) != 0;
-            ENV_ERROR_TAMBIENT_CHECKBOX.IsChecked = (StatusInfo.NonVolatileErrors & 0x02) != 0;
-            ENV_DRY_HEATING_CHECKBOX.IsChecked = (StatusInfo.NonVolatileErrors & 0x08) != 0;
-            ENV_NTC1_OVERHEATING_CHECKBOX.IsChecked = (StatusInfo.NonVolatileErrors & 0x10) != 0;
-            ENV_NTC2_OVERHEATING_CHECKBOX.IsChecked = (StatusInfo.NonVolatileErrors & 0x20) != 0;
+            ENV_ERROR_OVERHEATING_CHECKBOX.IsChecked = (StatusInfo.NonVolatileErrors & ErroriNonVolatili.ERROR_OVERHEATING) != 0;
+            ENV_ERROR_TAMBIENT_CHECKBOX.IsChecked = (StatusInfo.NonVolatileErrors & ErroriNonVolatili.ERROR_TAMBIENT) != 0;
+            ENV_DRY_HEATING_CHECKBOX.IsChecked = (StatusInfo.NonVolatileErrors & ErroriNonVolatili.DRY_HEATING) != 0;
+            ENV_NTC1_OVERHEATING_CHECKBOX.IsChecked = (StatusInfo.NonVolatileErrors & ErroriNonVolatili.NTC1_OVERHEATING) != 0;
+            ENV_NTC2_OVERHEATING_CHECKBOX.IsChecked = (StatusInfo.NonVolatileErrors & ErroriNonVolatili.NTC2_OVERHEATING) != 0;
             ENV_COMM_ERROR_CHECKBOX.IsChecked = (StatusInfo.NonVolatileErrors & 0x40) != 0;
 
-            WHS_HEATING_IN_PROGRESS_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & 0x01) != 0;
-            WHS_ANTI_FREEZE_ACTIVE_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & 0x02) != 0;
-            WHS_TAPPING_OVER_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & 0x04) != 0;
-            WHS_ANTI_BACTERICAL_RUNNING_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & 0x08) != 0;
-            WHS_HEATING_FOR_ANTIBACTERICAL_OVER_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & 0x10) != 0;
-            WHS_WIFI_ACTIVE_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & 0x20) != 0;
+            WHS_HEATING_IN_PROGRESS_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & WaterHeaterSts.HEATING_IN_PROGRESS) != 0;
+            WHS_ANTI_FREEZE_ACTIVE_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & WaterHeaterSts.ANTI_FREEZE_ACTIVE) != 0;
+            WHS_TAPPING_OVER_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & WaterHeaterSts.TAPPING_OVER) != 0;
+            WHS_ANTI_BACTERICAL_RUNNING_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & WaterHeaterSts.ANTI_BACTERIAL_RUNNING) != 0;
+            WHS_HEATING_FOR_ANTIBACTERICAL_OVER_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & WaterHeaterSts.HEATING_FOR_ANTIBACTERIAL_OVER) != 0;
+            WHS_WIFI_ACTIVE_CHECKBOX.IsChecked = (StatusInfo.WaterHeaterSts & WaterHeaterSts.WIFI_ACTIVE) != 0;
         }
 
         private async void ImpostazioniBtn_Clicked(System.Object sender, System.EventArgs e) {

@@ -71,7 +71,7 @@ namespace ElveMex
             this.LoadStatusMessage();
             if (!demo)
             {
-                HeatingProgress = (StatusInfo.WaterHeaterSts & 1) != 0;
+                HeatingProgress = (StatusInfo.WaterHeaterSts & WaterHeaterSts.HEATING_IN_PROGRESS) != 0;
             }
             OnOffBtn.ON = true;
             HolidayBtn.IsEnabled = true;
@@ -97,8 +97,8 @@ namespace ElveMex
         /// </summary>
         private OnOffButton GetButtonByStatus()
         {
-            if ((StatusInfo.Cmd & 64) != 0) return HolidayBtn;
-            if ((StatusInfo.Cmd & 16) != 0) return ProgramBtn;
+            if ((StatusInfo.Cmd & (int)Status.CmdMask.WHCmdHolidayMask) != 0) return HolidayBtn;
+            if ((StatusInfo.Cmd & (int)Status.CmdMask.WHCmdProgBypass) != 0) return ProgramBtn;
             if ((StatusInfo.Cmd & 2) != 0) return EcoBtn;
             return ManualBtn;
         }
@@ -372,7 +372,7 @@ namespace ElveMex
             // it stays fresh until 1,060,000. Otherwise the schedule is fetched first, and
             // openSettingsOnProg marks that settings should follow. The ContainsKey check precedes
             // long.Parse, so a missing date is never parsed.
-            if (demo || StatusInfo == null || (StatusInfo.Cmd & 16) == 0 || 
+            if (demo || StatusInfo == null || (StatusInfo.Cmd & (int)Status.CmdMask.WHCmdProgBypass) == 0 || 
                 (Application.Current.Properties.ContainsKey(Termostato.Seriale + "_prg_date") && 
                 DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() < long.Parse((string)Application.Current.Properties[Termostato.Seriale + "_prg_date"]) + Settings.TimeBeforeProgReload * 1000 &&
                 Application.Current.Properties.ContainsKey(Termostato.Seriale + "_prg") && Application.Current.Properties[Termostato.Seriale + "_prg"] != null))
@@ -844,12 +844,12 @@ namespace ElveMex
                     {
                         // In demo only bit 1 changes, and the result is stored under the serial
                         // number.
-                        StatusInfo.Cmd = StatusInfo.Cmd & ~1;
+                        StatusInfo.Cmd = StatusInfo.Cmd & ~(int)Status.CmdMask.WHCmdOnMask;
                         this.DisplayOFF();
                     }
                     else
                     {
-                        StatusInfo.Cmd = StatusInfo.Cmd | 1;
+                        StatusInfo.Cmd = StatusInfo.Cmd | (int)Status.CmdMask.WHCmdOnMask;
                         this.DisplayON();
                     }
                     Application.Current.Properties[Termostato.Seriale + "_status"] = JsonConvert.SerializeObject(StatusInfo);
@@ -865,7 +865,7 @@ namespace ElveMex
                     // 9 when switching on and 8 when switching off.
                     var cmdSettings = new CmdSettings
                     {
-                        Cmd = OnOffBtn.ON ? ((StatusInfo != null ? StatusInfo.Cmd : 8) & ~1) : ((StatusInfo != null ? StatusInfo.Cmd : 8) | 1),
+                        Cmd = OnOffBtn.ON ? ((StatusInfo != null ? StatusInfo.Cmd : 8) & ~(int)Status.CmdMask.WHCmdOnMask) : ((StatusInfo != null ? StatusInfo.Cmd : 8) | (int)Status.CmdMask.WHCmdOnMask),
                     };
 
                     string jsonSettings = JsonConvert.SerializeObject(cmdSettings, new JsonSerializerSettings

@@ -250,7 +250,7 @@ namespace ElveMex
                 slider.DesiredTemperature = StatusInfo.T_SetPoint < StatusInfo.T_set_min ? StatusInfo.T_set_min : StatusInfo.T_SetPoint > StatusInfo.T_set_max ? StatusInfo.T_set_max : StatusInfo.T_SetPoint;
                 slider.CurrentTemperature = StatusInfo.T_Avg;
 
-                if ((StatusInfo.Cmd & 1) != 0) //caldaia è accesa
+                if ((StatusInfo.Cmd & (int)Status.CmdMask.WHCmdOnMask) != 0) //caldaia è accesa
                 {
                     DisplayON();
                 }
@@ -287,7 +287,7 @@ namespace ElveMex
                 slider.DesiredTemperature = StatusInfo.T_SetPoint < StatusInfo.T_set_min ? StatusInfo.T_set_min : StatusInfo.T_SetPoint > StatusInfo.T_set_max ? StatusInfo.T_set_max : StatusInfo.T_SetPoint;
                 slider.CurrentTemperature = StatusInfo.T_Avg;
 
-                if ((StatusInfo.Cmd & 1) != 0) //caldaia è accesa
+                if ((StatusInfo.Cmd & (int)Status.CmdMask.WHCmdOnMask) != 0) //caldaia è accesa
                 {
                     DisplayON();
                 }
@@ -435,65 +435,65 @@ namespace ElveMex
                 return;
             }
 
-            if (StatusInfo.VolatileErrors > 0 || StatusInfo.NonVolatileErrors > 0 || (StatusInfo.WaterHeaterSts & 0x08) != 0)
+            if (StatusInfo.VolatileErrors > 0 || StatusInfo.NonVolatileErrors > 0 || (StatusInfo.WaterHeaterSts & WaterHeaterSts.ANTI_BACTERIAL_RUNNING) != 0)
             {
                 string msg = "";
-                if ((StatusInfo.WaterHeaterSts & 0x08) != 0)
+                if ((StatusInfo.WaterHeaterSts & WaterHeaterSts.ANTI_BACTERIAL_RUNNING) != 0)
                 {
                     msg += getPrefix() + AppResources.info_antibacterical + "\n";
                 }
                 if (StatusInfo.VolatileErrors > 0 || StatusInfo.NonVolatileErrors > 0)
                 {
                     msg += AppResources.gestioneTermostatoCS_errorList + "\n";
-                    if ((StatusInfo.VolatileErrors & 0x01) != 0)
+                    if ((StatusInfo.VolatileErrors & ErroriVolatili.NTC1_CC) != 0)
                     {
                         msg += getPrefix() + AppResources.NTC1_CC + "\n";
                     }
-                    if ((StatusInfo.VolatileErrors & 0x02) != 0)
+                    if ((StatusInfo.VolatileErrors & ErroriVolatili.NTC1_CA) != 0)
                     {
                         msg += getPrefix() + AppResources.NTC1_CA + "\n";
                     }
-                    if ((StatusInfo.VolatileErrors & 0x04) != 0)
+                    if ((StatusInfo.VolatileErrors & ErroriVolatili.NTC2_CC) != 0)
                     {
                         msg += getPrefix() + AppResources.NTC2_CC + "\n";
                     }
-                    if ((StatusInfo.VolatileErrors & 0x08) != 0)
+                    if ((StatusInfo.VolatileErrors & ErroriVolatili.NTC2_CA) != 0)
                     {
                         msg += getPrefix() + AppResources.NTC2_CA + "\n";
                     }
-                    if ((StatusInfo.VolatileErrors & 0x10) != 0)
+                    if ((StatusInfo.VolatileErrors & ErroriVolatili.DELTA_SONDE) != 0)
                     {
                         msg += getPrefix() + AppResources.DELTA_SONDE + "\n";
                     }
-                    if ((StatusInfo.VolatileErrors & 0x20) != 0)
+                    if ((StatusInfo.VolatileErrors & ErroriVolatili.ERROR_MISSING_COMM) != 0)
                     {
                         msg += getPrefix() + AppResources.ERROR_MISSING_COMM + "\n";
                     }
-                    if ((StatusInfo.VolatileErrors & 0x40) != 0)
+                    if ((StatusInfo.VolatileErrors & ErroriVolatili.LOW_HEATING_RATE) != 0)
                     {
                         msg += getPrefix() + AppResources.LOW_HEATING_RATE + "\n";
                     }
-                    if ((StatusInfo.NonVolatileErrors & 0x01) != 0)
+                    if ((StatusInfo.NonVolatileErrors & ErroriNonVolatili.ERROR_OVERHEATING) != 0)
                     {
                         msg += getPrefix() + AppResources.ERROR_OVERHEATING + "\n";
                     }
-                    if ((StatusInfo.NonVolatileErrors & 0x08) != 0)
+                    if ((StatusInfo.NonVolatileErrors & ErroriNonVolatili.DRY_HEATING) != 0)
                     {
                         msg += getPrefix() + AppResources.DRY_HEATING + "\n";
                     }
-                    if ((StatusInfo.NonVolatileErrors & 0x10) != 0)
+                    if ((StatusInfo.NonVolatileErrors & ErroriNonVolatili.NTC1_OVERHEATING) != 0)
                     {
                         msg += getPrefix() + AppResources.NTC1_OVERHEATING + "\n";
                     }
-                    if ((StatusInfo.NonVolatileErrors & 0x20) != 0)
+                    if ((StatusInfo.NonVolatileErrors & ErroriNonVolatili.NTC2_OVERHEATING) != 0)
                     {
                         msg += getPrefix() + AppResources.NTC2_OVERHEATING + "\n";
                     }
-                    if ((StatusInfo.NonVolatileErrors & 0x40) != 0)
+                    if ((StatusInfo.NonVolatileErrors & ErroriNonVolatili.ERROR_BAD_DATA_FLASH) != 0)
                     {
                         msg += getPrefix() + AppResources.ERROR_BAD_DATA_FLASH + "\n";
                     }
-                    if ((StatusInfo.NonVolatileErrors & 0x02) != 0)
+                    if ((StatusInfo.NonVolatileErrors & ErroriNonVolatili.ERROR_TAMBIENT) != 0)
                     {
                         msg += getPrefix() + AppResources.ERROR_TAMBIENT + "\n";
                     }

@@ -163,7 +163,7 @@ namespace ElveMex
                 List<string> excluded_zones = new List<string>{ "CET", "CST6CDT", "EET", "EST", "EST5EDT", "HST", "MET", "MST", "MST7MDT", "PST8PDT", "WET" };
                 // Names starting with "ETC/" and the listed abbreviations are left out. Matching
                 // ignores case.
-                results.ItemsSource = TzTimeInfo.GetZoneNames().Where(t => !t.ToUpper().StartsWith("ETC/") && !excluded_zones.Contains(t) && ((string)t).ToUpper().Contains(e.NewTextValue.ToUpper())); 
+                results.ItemsSource = TzTimeInfo.GetZoneNames().Where(t => !t.ToUpper().StartsWith("ETC/") && !excluded_zones.Contains(t) && t.ToUpper().Contains(e.NewTextValue.ToUpper())); 
             }
             else
             {

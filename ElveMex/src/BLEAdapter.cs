@@ -51,17 +51,17 @@ namespace ElveMex
             adapter = CrossBluetoothLE.Current.Adapter;
             adapter.ScanMode = ScanMode.LowLatency;
             adapter.ScanTimeout = 3000;
-            adapter.ScanTimeoutElapsed += AggiungiTermostato_ScanTimeoutElapsed;
-            adapter.DeviceDiscovered += AggiungiTermostato_DeviceDiscovered;
-            adapter.DeviceConnectionLost += AggiungiTermostato_DeviceConnectionLost;
-            adapter.DeviceConnected += AggiungiTermostato_DeviceConnected;
+            adapter.ScanTimeoutElapsed += Adapter_ScanTimeoutElapsed;
+            adapter.DeviceDiscovered += Adapter_DeviceDiscovered;
+            adapter.DeviceConnectionLost += Adapter_DeviceConnectionLost;
+            adapter.DeviceConnected += Adapter_DeviceConnected;
         }
 
         /// <summary>
         /// The scan has ended. With no matching device the user sees the timeout in seconds (3000 /
         /// 1000 = 3). Otherwise the last discovered device is connected.
         /// </summary>
-        private void AggiungiTermostato_ScanTimeoutElapsed(object s, EventArgs a)
+        private void Adapter_ScanTimeoutElapsed(object s, EventArgs a)
         {
             if (selected == false)
             {
@@ -111,7 +111,7 @@ namespace ElveMex
             }
         }
 
-        private void AggiungiTermostato_DeviceDiscovered(object s, DeviceEventArgs a)
+        private void Adapter_DeviceDiscovered(object s, DeviceEventArgs a)
         {
             if (!string.IsNullOrWhiteSpace(a.Device.Name))
             {
@@ -123,7 +123,7 @@ namespace ElveMex
             }
         }
 
-        private void AggiungiTermostato_DeviceConnectionLost(object s, DeviceErrorEventArgs a)
+        private void Adapter_DeviceConnectionLost(object s, DeviceErrorEventArgs a)
         {
             // For some reason this point is reached also if no error message is provided by
             // the plugin. We consider this an error condition only if an error message is
@@ -144,7 +144,7 @@ namespace ElveMex
         /// (1), read the serial (2), write the country (4), write 1 to characteristic 3, register
         /// the thermostat on the server, subscribe to its alerts, disconnect and open its page.
         /// </summary>
-        private async void AggiungiTermostato_DeviceConnected(object s, DeviceEventArgs a)
+        private async void Adapter_DeviceConnected(object s, DeviceEventArgs a)
         {
             if (connected == true)
             {

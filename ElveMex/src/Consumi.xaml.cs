@@ -377,13 +377,13 @@ namespace ElveMex
             CrossDeviceOrientation.Current.LockOrientation(Device.RuntimePlatform == "Android" ? Plugin.DeviceOrientation.Abstractions.DeviceOrientations.Landscape : Plugin.DeviceOrientation.Abstractions.DeviceOrientations.PortraitFlipped);
 
             
-            Thickness fe = new Thickness();
+            Thickness insets = new Thickness();
             // In landscape the top safe-area inset applies to the left edge.
-            fe.Left = App.safeAreaInsets.Top;
-            fe.Top = 0; // top behave as notch in landscape mode, so we don't need this padding
-            fe.Bottom = App.safeAreaInsets.Bottom;
-            fe.Right = 0;
-            page.SafeAreaInsets = fe;
+            insets.Left = App.safeAreaInsets.Top;
+            insets.Top = 0; // top behave as notch in landscape mode, so we don't need this padding
+            insets.Bottom = App.safeAreaInsets.Bottom;
+            insets.Right = 0;
+            page.SafeAreaInsets = insets;
 
             // While a load is running, UpdateEntries shows its own prompts, so these checks are
             // skipped.

@@ -14,10 +14,10 @@ namespace ElveMex
             JObject status = JObject.Parse((string)Application.Current.Properties[Settings.TermostatoCorrente+"_status"]);
             foreach (var prop in status.Properties())
             {
-                StackLayout verticalStack = new StackLayout() { Orientation = StackOrientation.Horizontal };
-                verticalStack.Children.Add(new Label() { Text = prop.Name, FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center });
-                verticalStack.Children.Add(new Label() { Text = prop.Value.ToString(), HorizontalOptions = LayoutOptions.FillAndExpand });
-                propertiesStack.Children.Add(verticalStack);
+                StackLayout propertyRow = new StackLayout() { Orientation = StackOrientation.Horizontal };
+                propertyRow.Children.Add(new Label() { Text = prop.Name, FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center });
+                propertyRow.Children.Add(new Label() { Text = prop.Value.ToString(), HorizontalOptions = LayoutOptions.FillAndExpand });
+                propertiesStack.Children.Add(propertyRow);
             }
 
             BindingContext = this;

@@ -208,11 +208,10 @@ namespace ElveMex
         /// <summary>
         /// Comfort temperature is loaded before the schedule page is built.
         /// </summary>
-        private async void OpenProgPage(int t)
+        private async void OpenProgPage(int temperature)
         {
             await GlobalResources.Current.LoadRemoteTComfort(client);
-            SummaryProgPage page = new SummaryProgPage(t);
-            await Navigation.PushAsync(page);
+            await Navigation.PushAsync(new SummaryProgPage(temperature));
         }
 
         private Prog _prog;
@@ -440,16 +439,14 @@ namespace ElveMex
 
         async Task OpenSettings(bool isTComfortVisible = true)
         {
-            var page = new SettingsPage(isTComfortVisible);
-            await Navigation.PushAsync(page);
-            this.page.CloseMenu();
+            await Navigation.PushAsync(new SettingsPage(isTComfortVisible));
+            page.CloseMenu();
         }
 
         async private void AdvancedSettingsBtn_Clicked(object sender, EventArgs e)
         {
-            var page = new AdvancedSettingsPage();
-            await Navigation.PushAsync(page);
-            this.page.CloseMenu();
+            await Navigation.PushAsync(new AdvancedSettingsPage());
+            page.CloseMenu();
         }
 
         /// <summary>
@@ -815,7 +812,7 @@ namespace ElveMex
             bool answer;
             // Only the power button gets the on/off wording. Any other sender gets the mode-change
             // prompt.
-            if ((sender as OnOffButton) == OnOffBtn)
+            if (sender == OnOffBtn)
             {
                 if (OnOffBtn.ON)
                 {

@@ -87,7 +87,7 @@ namespace ElveMex
         Status _status;
         public Status StatusInfo
         {
-            get => _status != null ? _status : null;
+            get => _status;
             set
             {
                 if (_status != value)
@@ -207,7 +207,7 @@ namespace ElveMex
 
             if (demo)
             {
-                var toks = new ObservableCollection<Termostato>()
+                var termostatiDemo = new ObservableCollection<Termostato>()
                 {
                     new Termostato
                     {
@@ -216,8 +216,8 @@ namespace ElveMex
                     }
                 };
 
-                Termostati = toks;
-                Termostato = toks[0];
+                Termostati = termostatiDemo;
+                Termostato = termostatiDemo[0];
                 slider.IsSampling = true;
                 if (!Application.Current.Properties.ContainsKey(Termostato.Seriale + "_status"))
                 {
@@ -377,16 +377,16 @@ namespace ElveMex
                     T_Avg = 30,
                     Country = "Europe/Rome"
                 };
-                var newToks = new ObservableCollection<Termostato>();
+                var nuoviTermostati = new ObservableCollection<Termostato>();
                 for (var i = 0; i < Termostati.Count; i++)
                 {
                     if (!Termostati[i].Seriale.Equals(termostato.Seriale))
                     {
-                        newToks.Add(Termostati[i]);
+                        nuoviTermostati.Add(Termostati[i]);
                     }
                 }
-                newToks.Add(termostato);
-                Termostati = newToks;
+                nuoviTermostati.Add(termostato);
+                Termostati = nuoviTermostati;
                 Termostato = termostato;
             });
         }
@@ -620,9 +620,9 @@ namespace ElveMex
                             }
                             else
                             {
-                                DateTime? filter = StatusInfo.HolidayEndTime > 0 ? getDateTimeFromTimestamp(StatusInfo.HolidayEndTime) : null;
-                                setSliderBackGroundFilter(filter);
-                                setHolidayText(filter);
+                                DateTime? holidayEnd = StatusInfo.HolidayEndTime > 0 ? getDateTimeFromTimestamp(StatusInfo.HolidayEndTime) : null;
+                                setSliderBackGroundFilter(holidayEnd);
+                                setHolidayText(holidayEnd);
                             }
                         }
                     } else if ((StatusInfo.Cmd & 4) != 0)
@@ -715,16 +715,16 @@ namespace ElveMex
         /// <summary>
         /// While a holiday runs until a known day the dial is dimmed; null shows it as usual.
         /// </summary>
-        void setSliderBackGroundFilter(DateTime? filter)
+        void setSliderBackGroundFilter(DateTime? holidayEnd)
         {
-            slider.Opacity = filter.HasValue ? 0.5 : 1;
+            slider.Opacity = holidayEnd.HasValue ? 0.5 : 1;
         }
 
-        void setHolidayText(DateTime? filter)
+        void setHolidayText(DateTime? holidayEnd)
         {
-            if (filter.HasValue)
+            if (holidayEnd.HasValue)
             {
-                UpdateStatusMessage(string.Format(AppResources.gestioneTermostatoCS_stopHoliday, filter.Value.ToString("dd/MM/yyyy")));
+                UpdateStatusMessage(string.Format(AppResources.gestioneTermostatoCS_stopHoliday, holidayEnd.Value.ToString("dd/MM/yyyy")));
             }
             else
             {

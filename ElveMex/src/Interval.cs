@@ -26,16 +26,14 @@ namespace ElveMex
                 return false;
             }
 
-            var first = this;
-            var second = (Interval<T>)obj;
-            return first.Start.Equals(second.Start) && first.End.Equals(second.End);
+            var other = (Interval<T>)obj;
+            return Start.Equals(other.Start) && End.Equals(other.End);
         }
 
         public override int GetHashCode()
         {
             // Hashes the same pair Equals compares, so equal intervals hash alike.
-            var hashCode = new ValueTuple<T, T>(Start, End);
-            return hashCode.GetHashCode();
+            return new ValueTuple<T, T>(Start, End).GetHashCode();
         }
     }
 }

@@ -80,8 +80,8 @@ namespace ElveMex
                 {
                     throw new Exception(result.Substring(3));
                 }
-                LoginResponse ar = JsonConvert.DeserializeObject<LoginResponse>(result);
-                if (ar.Stato == 2)
+                LoginResponse loginResponse = JsonConvert.DeserializeObject<LoginResponse>(result);
+                if (loginResponse.Stato == 2)
                 {
                     await Navigation.PushAsync(new CambiaPassword(username.Text));
                     return;
@@ -90,7 +90,7 @@ namespace ElveMex
                 {
                     Settings.Username = username.Text.Trim();
                     Settings.Password = password.Text.Trim();
-                    Termostato[] lTermostati = ar.Termostati;
+                    Termostato[] lTermostati = loginResponse.Termostati;
                     //Subscribe topics
                     if (Settings.NotificationEnabled)
                     {

@@ -45,8 +45,7 @@ namespace ElveMex
 				// connectivity checks and the catch block turn it back on.
 				zxing.IsAnalyzing = false;
 
-				NetworkAccess current = Connectivity.NetworkAccess;
-				if (current != NetworkAccess.Internet)
+				if (Connectivity.NetworkAccess != NetworkAccess.Internet)
 				{
 					await DisplayAlert(ElveMex.Resx.AppResources.error_msg, ElveMex.Resx.AppResources.internet_msg, ElveMex.Resx.AppResources.close_msg);
 					zxing.IsAnalyzing = true;
@@ -93,34 +92,34 @@ namespace ElveMex
 					// otherwise a new one is pushed.
 					bool create = Navigation.NavigationStack.Count(p => p is GestioneTermostato) == 0;
 					Termostato[] termostati = JsonConvert.DeserializeObject<Termostato[]>(responseString);
-					GestioneTermostato page = create ? GestioneTermostato.NewInstance() : GestioneTermostato.GetInstance();
-					page.Termostati = new ObservableCollection<Termostato>(termostati);
+					GestioneTermostato gestioneTermostato = create ? GestioneTermostato.NewInstance() : GestioneTermostato.GetInstance();
+					gestioneTermostato.Termostati = new ObservableCollection<Termostato>(termostati);
 
 					var topics = CrossFirebasePushNotification.Current.SubscribedTopics;
-					foreach (Termostato temp in termostati)
+					foreach (Termostato termostato in termostati)
 					{
 						// Topics are named serial, dash, language, as "ABC123-it". Any other topic
 						// for the same serial, such as another language, is dropped before
 						// subscribing.
-						if (!topics.Contains(temp.Seriale + "-" + Settings.Language))
+						if (!topics.Contains(termostato.Seriale + "-" + Settings.Language))
 						{
 							foreach(var p in topics)
 							{
-								if(p.StartsWith(temp.Seriale + "-"))
+								if(p.StartsWith(termostato.Seriale + "-"))
 										CrossFirebasePushNotification.Current.Unsubscribe(p);
 							}
-							CrossFirebasePushNotification.Current.Subscribe(temp.Seriale + "-" + Settings.Language);
+							CrossFirebasePushNotification.Current.Subscribe(termostato.Seriale + "-" + Settings.Language);
 						}
 					}
 
 					if (!String.IsNullOrEmpty(Settings.TermostatoCorrente))
 					{
 						bool trovato = false;
-						for (int i = 0; i < page.Termostati.Count && !trovato; i++)
+						for (int i = 0; i < gestioneTermostato.Termostati.Count && !trovato; i++)
 						{
-							if (page.Termostati[i].Seriale.Equals(Settings.TermostatoCorrente))
+							if (gestioneTermostato.Termostati[i].Seriale.Equals(Settings.TermostatoCorrente))
 							{
-								page.Termostato = page.Termostati[i];
+								gestioneTermostato.Termostato = gestioneTermostato.Termostati[i];
 								trovato = true;
 							}
 						}
@@ -128,15 +127,15 @@ namespace ElveMex
 
 					// If no current serial is stored or it is not among the results, the last
 					// thermostat is chosen. An empty list leaves none selected.
-					if (page.Termostato == null && page.Termostati.Count > 0)
+					if (gestioneTermostato.Termostato == null && gestioneTermostato.Termostati.Count > 0)
 					{
-						page.Termostato = page.Termostati[page.Termostati.Count - 1];
+						gestioneTermostato.Termostato = gestioneTermostato.Termostati[gestioneTermostato.Termostati.Count - 1];
 					}
 
 					if (create)
-						await Navigation.PushAsync(page);
+						await Navigation.PushAsync(gestioneTermostato);
 					else
-						await Utils.PopToPage(Navigation, page);
+						await Utils.PopToPage(Navigation, gestioneTermostato);
 				}
 				catch (Exception ex)
 				{

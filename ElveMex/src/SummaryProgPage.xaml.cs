@@ -83,8 +83,7 @@ namespace ElveMex
             var chart = ((ChartView)sender).Chart as TMWChartV3;
             // Passes this same prg array and the tapped day's Index, so changes to prg stay
             // visible after returning.
-            var navigationPage = new ProgPage(desiredTemp, prg, chart.Index);
-            await Navigation.PushAsync(navigationPage);
+            await Navigation.PushAsync(new ProgPage(desiredTemp, prg, chart.Index));
         }
 
         async private void ImpostazioniBtn_Clicked(object sender, EventArgs e)
@@ -161,12 +160,12 @@ namespace ElveMex
             }
 
             // Without status info the country is passed as an empty string.
-            DateTime _timestamp = Utils.GetLocalNow(gestioneTermostato.StatusInfo != null ? gestioneTermostato.StatusInfo.Country : "");
+            DateTime now = Utils.GetLocalNow(gestioneTermostato.StatusInfo != null ? gestioneTermostato.StatusInfo.Country : "");
 
             // Minutes since Monday 00:00, since DayOfWeek counts Sunday as 0 and (0 + 6) % 7 moves
             // Sunday to 6. For example, Wednesday 14:30 gives 2*1440 + 14*60 + 30 = 3750, and the
             // range is 0 to 10079.
-            int offset = ((int)_timestamp.DayOfWeek + 6) % 7 * 1440 + _timestamp.Hour * 60 + _timestamp.Minute;
+            int offset = ((int)now.DayOfWeek + 6) % 7 * 1440 + now.Hour * 60 + now.Minute;
 
             Prog progTemp = new Prog(temp, offset);
 

@@ -51,14 +51,14 @@ namespace ElveMex
         /// </summary>
         public static (double X, double Y) PointOnCircle(double circleX, double circleY, double radius, double pointX, double pointY)
         {
-            double lenght = (pointX - circleX);
+            double length = (pointX - circleX);
             double height = pointY - circleY;
-            double fullHyp = Math.Sqrt(Math.Pow(lenght, 2) + Math.Pow(height, 2));
+            double fullHyp = Math.Sqrt(Math.Pow(length, 2) + Math.Pow(height, 2));
 
-            double newLenght = radius * (lenght / fullHyp);
+            double newLength = radius * (length / fullHyp);
             double newHeight = radius * (height / fullHyp);
 
-            double X = circleX + newLenght;
+            double X = circleX + newLength;
             double Y = circleY + newHeight;
 
 
@@ -369,9 +369,7 @@ namespace ElveMex
             // Only the exact yyyy-MM-dd form parses. Anything else throws FormatException.
             DateTime dateTime = DateTime.ParseExact(day, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 
-            var day2 = dateTime.DayOfWeek;
-            var result = daysDictionary[day2].Substring(0, 3).ToUpper();
-            return result;
+            return daysDictionary[dateTime.DayOfWeek].Substring(0, 3).ToUpper();
         }
 
         public static string GetArabicNumber(int x)

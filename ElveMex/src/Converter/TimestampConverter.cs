@@ -12,15 +12,15 @@ namespace ElveMex.Converter
             if (value == null) return string.Empty;
 
             // The value must be a boxed long; a boxed int throws on unboxing.
-            DateTime dt1970 = Utils.UnixTimeStampToDateTime((long)value);
+            DateTime dateTime = Utils.UnixTimeStampToDateTime((long)value);
 
             // 0 selects 12-hour form, such as 02:30 PM; any other value gives 24-hour form, such
             // as 14:30.
             if (GlobalResources.Current.HoursFormat == 0)
             {
-                return dt1970.ToLocalTime().ToString("dd/MM/yyyy hh:mm tt");
+                return dateTime.ToLocalTime().ToString("dd/MM/yyyy hh:mm tt");
             }
-            return dt1970.ToLocalTime().ToString("dd/MM/yyyy HH:mm");
+            return dateTime.ToLocalTime().ToString("dd/MM/yyyy HH:mm");
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

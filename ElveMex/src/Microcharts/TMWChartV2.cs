@@ -58,9 +58,7 @@ namespace Microcharts
             {
                 var temperature = MaxValue * i / 4;
 
-                var tempValue = isDecimal ? temperature.ToString(format) : temperature.ToString("0");
-
-                leftValues[i] = tempValue;
+                leftValues[i] = isDecimal ? temperature.ToString(format) : temperature.ToString("0");
             }
 
             // The widest tick label sets the left gutter. The tallest one sets the header height.
@@ -88,10 +86,9 @@ namespace Microcharts
                     {
                         var textX = MarginLeft;
                         var textY = origin - i * (itemSize.Height / 4);
-                        var textWidth = width;
 
                         var start = new SKPoint(textX, textY);
-                        var end = new SKPoint(textWidth, textY);
+                        var end = new SKPoint(width, textY);
 
                         var text = leftValues[i];
                         var textSize = MeasureLabel(text);
@@ -123,10 +120,9 @@ namespace Microcharts
                     {
                         var textX = MarginLeft;
                         var textY = height1 - upperLine * i;
-                        var textWidth = width;
 
                         var start = new SKPoint(textX, textY);
-                        var end = new SKPoint(textWidth, textY);
+                        var end = new SKPoint(width, textY);
 
                         var text = i.ToString();
                         var textSize = MeasureLabel(text);

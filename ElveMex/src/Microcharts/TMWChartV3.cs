@@ -49,9 +49,7 @@ namespace Microcharts
             {
                 var temperature = MaxValue * i / 4;
 
-                var tempValue = isDecimal ? temperature.ToString(format) : temperature.ToString("0");
-
-                leftValues[i] = tempValue;
+                leftValues[i] = isDecimal ? temperature.ToString(format) : temperature.ToString("0");
             }
 
             var leftMargin = leftValues.Max(x => MeasureLabel(x).Width);

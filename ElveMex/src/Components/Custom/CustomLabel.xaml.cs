@@ -39,8 +39,7 @@ namespace ElveMex.Components.Custom
         private static void OnCSSChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
             var control = (CustomLabel)bindable;
-            List<string> myList = new List<string> { (string)newvalue };
-            control.label.StyleClass = myList;
+            control.label.StyleClass = new List<string> { (string)newvalue };
         }
         public CustomLabel()
         {

@@ -17,14 +17,14 @@ namespace ElveMex.Components.Custom
 
         public DisablingButton()
         {
-            this.PropertyChanged += ExtendedButton_PropertyChanged;
+            this.PropertyChanged += DisablingButton_PropertyChanged;
         }
          
         /// <summary>
         /// Only reacts to IsDisabled changes, so the default false never sets a colour. Both
         /// resource keys must exist and hold a Color, or the lookup or cast throws.
         /// </summary>
-        private void ExtendedButton_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void DisablingButton_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if(e.PropertyName == IsDisabledProperty.PropertyName)
             {

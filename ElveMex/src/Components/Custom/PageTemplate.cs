@@ -41,9 +41,9 @@ namespace ElveMex.Components.Custom
 
             // Create a measurer from the DependencyService and get the needed information for the label
             var measurer = DependencyService.Get<ITextMeter>();
-            var screenWidth = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo;
+            var displayInfo = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo;
             // Subtracting 16 accounts for the label's Margin of 8 on each side.
-            var toastHeight = measurer.MeasureTextSize(message, screenWidth.Width - 16, 15, Application.Current.Resources["DefaultFontName"].ToString())
+            var toastHeight = measurer.MeasureTextSize(message, displayInfo.Width - 16, 15, Application.Current.Resources["DefaultFontName"].ToString())
                 + SafeAreaInsets.Bottom;
 
             ToastMessage.Text = message;
@@ -82,9 +82,9 @@ namespace ElveMex.Components.Custom
         {
             // A tall screen (Height/Width above 2, such as 2340/1080 ≈ 2.17) with no top inset
             // gets an 80-high title bar; anything else, including landscape, gets 50.
-            int baseHeigt = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Height / Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Width > 2 && SafeAreaInsets.Top == 0 ? 80 : 50;
-            TitleStack.MinimumHeightRequest = baseHeigt;
-            TitleStack.HeightRequest = baseHeigt;
+            int baseHeight = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Height / Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Width > 2 && SafeAreaInsets.Top == 0 ? 80 : 50;
+            TitleStack.MinimumHeightRequest = baseHeight;
+            TitleStack.HeightRequest = baseHeight;
 
             // The menu opens below the title bar and inset; a 50 bar with a 44 top inset puts it
             // at 94.

@@ -4,7 +4,7 @@
 //   show | tap <name or text> | type <name> <text> | select <name> <index or text>
 //   answer <button or text> | touch <name> <x> <y> [<x> <y>...] | scan <image path> | push <json>
 //   back | quit
-// A name or text that several controls share takes "#n" for the n-th of them (tap Delete#2).
+// A name or text that several controls share takes "#n" for the n-th of them (tap Del#2).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -277,7 +277,7 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (element is ListView list)
             {
-                var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                var rows = list.TemplatedItems;
                 for (var i = 0; i < rows.Count; i++)
                 {
                     var cell = rows[i];

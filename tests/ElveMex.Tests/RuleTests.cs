@@ -297,7 +297,7 @@ namespace ElveMex.Tests
         {
             var converter = new ArrayIndexMultiConverter();
             var week = new ObservableCollection<string> { "Mon", "Tue", "Wed" };
-            Assert.Equal("Wed", converter.Convert(new object[] { week, (int?)2 }, null, null, null));
+            Assert.Equal("Wed", converter.Convert(new object[] { week, 2 }, null, null, null));
             Assert.Equal("Tue", converter.Convert(new object[] { new[] { "Mon", "Tue" }, 1 }, null, null, null));
             Assert.Null(converter.Convert(new object[] { week, 3 }, null, null, null));
             Assert.Null(converter.Convert(new object[] { week, 1L }, null, null, null));

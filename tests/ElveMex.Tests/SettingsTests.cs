@@ -229,7 +229,7 @@ namespace ElveMex.Tests
         {
             using (var phone = new AppSession())
             {
-                // The demo heater wants 35 °C.
+                // The demo dial is at 35 °C, so the comfort temperature stays below it; it starts at 40.
                 phone.Do("tap demomode");
                 Assert.True(Host.WaitUntil(() => Host.TopPage is GestioneTermostato));
                 Host.Settle();
